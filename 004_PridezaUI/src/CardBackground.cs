@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Prideza.Input;
 using Prideza.UI.Animation;
+using BasicEffect = Prideza.UI.Animation.BasicEffect;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 

@@ -178,9 +178,9 @@ namespace Prideza.UI
             int prevIndex = (forwardIndex + 3) % 4;
 
             SeatPrivacy[] spots = new SeatPrivacy[4];
-            // The host's own seat is marked Null, so the local and private-slot pass below can
+            // The host's own seat is marked Filled, so the local and private-slot pass below can
             // only fill that seat.
-            spots[forwardIndex] = SeatPrivacy.Null;
+            spots[forwardIndex] = SeatPrivacy.Filled;
             spots[reverseIndex] = Parameters.Opponent1;
             spots[partnerIndex] = Parameters.Partner;
             spots[prevIndex] = Parameters.Opponent2;
@@ -190,7 +190,7 @@ namespace Prideza.UI
             {
                 for (int i = 0; i < _readyCheck.Count; i++)
                 {
-                    if (!_readyCheck[i].Checked.HasValue && spots[i] == SeatPrivacy.Null)
+                    if (!_readyCheck[i].Checked.HasValue && spots[i] == SeatPrivacy.Filled)
                     {
                         _readyCheck[i].Checked = false;
                         _readyCheck[i].Label = gamer.Gamertag;
@@ -202,13 +202,13 @@ namespace Prideza.UI
                 }
             }
 
-            // Anyone still without a seat takes the first free seat whose privacy is Random. Seats
+            // Anyone still without a seat takes the first free seat whose privacy is Public. Seats
             // set to any other privacy stay closed to them.
             if (!_gamerMapping.ContainsKey(gamer.Id))
             {
                 for (int i = 0; i < _readyCheck.Count; i++)
                 {
-                    if (!_readyCheck[i].Checked.HasValue && spots[i] == SeatPrivacy.Random)
+                    if (!_readyCheck[i].Checked.HasValue && spots[i] == SeatPrivacy.Public)
                     {
                         _readyCheck[i].Checked = false;
                         _readyCheck[i].Label = gamer.Gamertag;

@@ -46,7 +46,8 @@ namespace Prideza.UI
                 pageAsset = string.Format("Manual\\Page{0}", index);
                 // The compiled .xnb file is checked first so the probe ends without a content load
                 // failing.
-                if(System.IO.File.Exists(Game.Content.RootDirectory + "\\" + pageAsset + ".xnb"))
+                if(System.IO.File.Exists(System.IO.Path.Combine(AppContext.BaseDirectory, Game.Content.RootDirectory,
+                    pageAsset.Replace('\\', System.IO.Path.DirectorySeparatorChar) + ".xnb")))
                 {
                     pageTemp = new Element(Game.Content.Load<Texture2D>(pageAsset));
                     pageTemp.Tint = Color.White;

@@ -8,9 +8,12 @@ namespace Prideza.UI {
     using Microsoft.Xna.Framework.Graphics;
     
     using Prideza.Engine;
+    using Match = Prideza.Engine.Match;
     using Prideza.Events;
     using Prideza.Input;
     using Prideza.UI.Animation;
+    using Effect = Prideza.UI.Animation.Effect;
+    using BasicEffect = Prideza.UI.Animation.BasicEffect;
     using Prideza.UI.Menu;
 
     using Guide = Microsoft.Xna.Framework.GamerServices.Guide;
@@ -34,7 +37,7 @@ namespace Prideza.UI {
         private Dictionary<PlayerPosition, List<PlayingCard>> _cards;
         
         /// <summary>
-        /// Cards waiting to enter a hand, or to enter the table under None. They are filled by
+        /// Cards waiting to enter a hand, or to enter the table under Center. They are filled by
         /// event handlers and emptied in Update.
         /// </summary>
         private Dictionary<PlayerPosition, List<PlayingCard>> _additionBuffer;
@@ -107,7 +110,7 @@ namespace Prideza.UI {
             int boardWidth = CommonGraphics.Render.Width / 2;
             int boardLeft = boardWidth - boardHeight / 2;
 
-            _cardArea.Add(PlayerPosition.Local,
+            _cardArea.Add(PlayerPosition.Self,
                 new Rectangle(boardLeft + boardHeight * 3 / 10,
                     CommonGraphics.Render.Height * 8 / 10,
                     boardHeight * 4 / 10,
@@ -122,7 +125,7 @@ namespace Prideza.UI {
                     CommonGraphics.Render.Height * 225 / 1000,
                     boardHeight * 15 / 100,
                     CommonGraphics.Render.Height * 55 / 100));
-            _cardArea.Add(PlayerPosition.Opposite,
+            _cardArea.Add(PlayerPosition.Across,
                 new Rectangle(boardLeft + boardHeight * 3 / 10,
                     0,
                     boardHeight * 4 / 10,
@@ -170,11 +173,11 @@ namespace Prideza.UI {
                 foreach (PlayerPosition pos in _additionBuffer.Keys) {
                     int count = _additionBuffer[pos].Count;
 
-                    if (pos == PlayerPosition.None) {
+                    if (pos == PlayerPosition.Center) {
                         _additionBuffer[pos].ForEach(delegate(PlayingCard card) {
                             card.Tint = Color.White;
                         });
-                        // Cards sent to None are the cards on the table. They join the played list
+                        // Cards sent to Center are the cards on the table. They join the played list
                         // rather than any hand.
                         playing.AddRange(_additionBuffer[pos].Take(count));
                     } else {
@@ -206,7 +209,7 @@ namespace Prideza.UI {
                 foreach (PlayerPosition pos in _deletionBuffer.Keys) {
                     int count = _deletionBuffer[pos].Count;
 
-                    if (pos == PlayerPosition.None) {
+                    if (pos == PlayerPosition.Center) {
                         for (int i = 0; i < count; i++) {
                             playing.Remove(_deletionBuffer[pos][i]);
                             
@@ -249,8 +252,8 @@ namespace Prideza.UI {
                 _playedCards = playing;
 
                 // Clamps the cursor after cards leave the local hand. This needs _cards to already
-                // hold a Local entry, which the addition pass fills once cards are dealt.
-                if (cursorPosition >= _cards[PlayerPosition.Local].Count)
+                // hold a Self entry, which the addition pass fills once cards are dealt.
+                if (cursorPosition >= _cards[PlayerPosition.Self].Count)
                     MoveCursorLeft();
 
                 //draw placements for each requested player (pos2cycle)
@@ -290,7 +293,7 @@ namespace Prideza.UI {
                                 commonRotation = MathHelper.PiOver2 + MathHelper.Pi;
                                 break;
 
-                            case PlayerPosition.Opposite:
+                            case PlayerPosition.Across:
                                 COMMON_ANGLE_WIDTH = 1;
                                 COMMON_ANGLE_HEIGHT = 0;
                                 span = boundry.Height * 80 / 100;
@@ -301,7 +304,7 @@ namespace Prideza.UI {
                                 commonRotation = MathHelper.Pi;
                                 break;
 
-                            case PlayerPosition.Local:
+                            case PlayerPosition.Self:
                             default:
                                 COMMON_ANGLE_WIDTH = 1;
                                 COMMON_ANGLE_HEIGHT = 0;
@@ -335,7 +338,7 @@ namespace Prideza.UI {
                         //--- Start sorting cards
 
                         //place trumps first
-                        if (pos == PlayerPosition.Local) {
+                        if (pos == PlayerPosition.Self) {
                             int trump = _scoreBox.Suit;
 
                             // The local hand is ordered by one key. With no suit called (trump <
@@ -350,7 +353,7 @@ namespace Prideza.UI {
 
                             //Determine height displacement of the card
                             int heightDisp = 0;
-                            if (prime && x == cursorPosition && pos == PlayerPosition.Local) {
+                            if (prime && x == cursorPosition && pos == PlayerPosition.Self) {
                                 heightDisp = CommonGraphics.Render.Height * -5 / 100;
                             }
 
@@ -413,11 +416,11 @@ namespace Prideza.UI {
                             //adjust for trump highlight
                             loc.Y = loc.Y - heightDisp;
 
-                            if (pos == PlayerPosition.Local)
+                            if (pos == PlayerPosition.Self)
                                 locations.Add(loc);
                         }
 
-                        if (pos == PlayerPosition.Local)
+                        if (pos == PlayerPosition.Self)
                             _originalLocations = locations;
                     }
                 }
@@ -503,7 +506,7 @@ namespace Prideza.UI {
                     pc.Tint = Color.White;
                     pc.ShowValue = false;
 
-                    if (CommonGraphics.HintMode && _requestedPosition == PlayerPosition.Local) {
+                    if (CommonGraphics.HintMode && _requestedPosition == PlayerPosition.Self) {
                         if (!Match.LocalMatch.isTrump(pc.CardValue, suit))
                             pc.Tint = Color.LightGray;
                         else
@@ -561,11 +564,11 @@ namespace Prideza.UI {
                 //LIGHT BLUE - Local team
                 
                 // Bottom name - right side up
-                string label = GetPlayerName(PlayerPosition.Local);
+                string label = GetPlayerName(PlayerPosition.Self);
                 Vector2 size = CommonGraphics.TitleFont.MeasureString(label);
                 Rectangle box = new Rectangle(
-                        _cardArea[PlayerPosition.Local].X + _cardArea[PlayerPosition.Local].Width / 5,
-                        _cardArea[PlayerPosition.Local].Y + _cardArea[PlayerPosition.Local].Height / 2,
+                        _cardArea[PlayerPosition.Self].X + _cardArea[PlayerPosition.Self].Width / 5,
+                        _cardArea[PlayerPosition.Self].Y + _cardArea[PlayerPosition.Self].Height / 2,
                         (int)(size.X * 0.5f),
                         (int)(size.Y * 0.5f)
                     );
@@ -604,11 +607,11 @@ namespace Prideza.UI {
                 // LIGHT BLUE - Local team
 
                 // Top name
-                label = GetPlayerName(PlayerPosition.Opposite);
+                label = GetPlayerName(PlayerPosition.Across);
                 size = CommonGraphics.TitleFont.MeasureString(label);
                 box = new Rectangle(
-                        _cardArea[PlayerPosition.Opposite].X + _cardArea[PlayerPosition.Opposite].Width * 5/8,
-                        _cardArea[PlayerPosition.Opposite].Y + _cardArea[PlayerPosition.Opposite].Height / 3,
+                        _cardArea[PlayerPosition.Across].X + _cardArea[PlayerPosition.Across].Width * 5/8,
+                        _cardArea[PlayerPosition.Across].Y + _cardArea[PlayerPosition.Across].Height / 3,
                         (int)(size.X * 0.5f),
                         (int)(size.Y * 0.5f)
                     );
@@ -647,7 +650,7 @@ namespace Prideza.UI {
 
         protected void DrawBury() {
             _spriteBatch.Draw(CommonGraphics.ShadowTexture, CommonGraphics.Render.Bounds, Color.Black);
-            int bc = (_cards[PlayerPosition.Local].Count - 6);
+            int bc = (_cards[PlayerPosition.Self].Count - 6);
             string text = string.Format("You currently have too many cards\nPlease select {0} to bury", bc);
 
             Vector2 size = CommonGraphics.TitleFont.MeasureString(text);
@@ -669,7 +672,7 @@ namespace Prideza.UI {
                 _spriteBatch.DrawString(CommonGraphics.GameFont, "X", new Vector2((CommonGraphics.Render.Width / 2) - (asize.X / 2f * 1.5f) + (psize.X * 1.5f), CommonGraphics.Render.Height / 2 + (asize.Y * 3f)), Color.SkyBlue, 0f, Vector2.Zero, 1.5f, SpriteEffects.None, 0f);
             }
             //highlight cards that can be played
-            foreach (PlayingCard pc in _cards[PlayerPosition.Local]) {
+            foreach (PlayingCard pc in _cards[PlayerPosition.Self]) {
 
                 Color tint = (toBury.Contains(pc) ? Color.Red : Color.SteelBlue);
 
@@ -688,7 +691,7 @@ namespace Prideza.UI {
                     0f);
             }
 
-            foreach (PlayingCard pc in _cards[PlayerPosition.Local]) {
+            foreach (PlayingCard pc in _cards[PlayerPosition.Self]) {
                 pc.Draw(_spriteBatch);
             }
         }
@@ -746,25 +749,25 @@ namespace Prideza.UI {
              _deletionBuffer = new Dictionary<PlayerPosition, List<PlayingCard>>();
 
              lock (_additionBuffer) {
-                 _additionBuffer.Add(PlayerPosition.Local, new List<PlayingCard>());
-                 _additionBuffer.Add(PlayerPosition.Opposite, new List<PlayingCard>());
+                 _additionBuffer.Add(PlayerPosition.Self, new List<PlayingCard>());
+                 _additionBuffer.Add(PlayerPosition.Across, new List<PlayingCard>());
                  _additionBuffer.Add(PlayerPosition.Left, new List<PlayingCard>());
                  _additionBuffer.Add(PlayerPosition.Right, new List<PlayingCard>());
-                 _additionBuffer.Add(PlayerPosition.None, new List<PlayingCard>());
+                 _additionBuffer.Add(PlayerPosition.Center, new List<PlayingCard>());
              }
 
              lock (_deletionBuffer) {
-                 _deletionBuffer.Add(PlayerPosition.Local, new List<PlayingCard>());
-                 _deletionBuffer.Add(PlayerPosition.Opposite, new List<PlayingCard>());
+                 _deletionBuffer.Add(PlayerPosition.Self, new List<PlayingCard>());
+                 _deletionBuffer.Add(PlayerPosition.Across, new List<PlayingCard>());
                  _deletionBuffer.Add(PlayerPosition.Left, new List<PlayingCard>());
                  _deletionBuffer.Add(PlayerPosition.Right, new List<PlayingCard>());
-                 _deletionBuffer.Add(PlayerPosition.None, new List<PlayingCard>());
+                 _deletionBuffer.Add(PlayerPosition.Center, new List<PlayingCard>());
              }
         }
 
         protected void MoveCursorLeft() {
             float height = CommonGraphics.Render.Height / 20f;
-            List<PlayingCard> hand = _cards[PlayerPosition.Local];
+            List<PlayingCard> hand = _cards[PlayerPosition.Self];
             if (hand.Count > 0 && _originalLocations.Count > 0) {
                 if(0 <= cursorPosition && cursorPosition < hand.Count) {
                     Effect back = new BasicEffect(hand[cursorPosition], 100, new Vector2(0, _originalLocations[cursorPosition].Y - hand[cursorPosition].Location.Y), 1f, 0f);
@@ -781,7 +784,7 @@ namespace Prideza.UI {
         }
         protected void MoveCursorRight() {
             float height = CommonGraphics.Render.Height / 20;
-            List<PlayingCard> hand = _cards[PlayerPosition.Local];
+            List<PlayingCard> hand = _cards[PlayerPosition.Self];
             if (hand.Count > 0 && _originalLocations.Count > 0) {
                 if (0 <= cursorPosition && cursorPosition < hand.Count) {
                     Effect back = new BasicEffect(hand[cursorPosition], 100, new Vector2(0, _originalLocations[cursorPosition].Y - hand[cursorPosition].Location.Y), 1f, 0f);
@@ -864,7 +867,7 @@ namespace Prideza.UI {
             if (_dialog == null) {
                 DetachFromControl();
                 _dialog = new BidSuitDialog(Game, _matchData.GetBidOrder(), _matchData.GetPlayerNames());
-                _dialog.LocalCards = _cards[PlayerPosition.Local];
+                _dialog.LocalCards = _cards[PlayerPosition.Self];
                 _dialog.TeamColors = (e.OurTeam ? new Color[] { Color.LightBlue, Color.LightPink, Color.SkyBlue, Color.Salmon } : new Color[] { Color.LightPink, Color.LightBlue, Color.Salmon, Color.SkyBlue });
 
                 if (!Game.Components.Contains(_dialog)) {
@@ -898,7 +901,7 @@ namespace Prideza.UI {
                 for(int i = 0; i < 4; i++) {
                     // A suit is offered only when the hand holds both the card at rank 0 and the
                     // card at rank 12 of that suit. Suit i covers values i*13 to i*13+12.
-                    if ((_cards[PlayerPosition.Local].Count(c => c.CardValue == i * 13 || c.CardValue == 12 + i * 13)) == 2)
+                    if ((_cards[PlayerPosition.Self].Count(c => c.CardValue == i * 13 || c.CardValue == 12 + i * 13)) == 2)
                         availableSuits.Add(i);
                 }
 
@@ -920,7 +923,7 @@ namespace Prideza.UI {
                 AttachToControl();
             }
 
-            _scoreBox.YourBid = ((e.HighBidder == PlayerPosition.Local || e.HighBidder == PlayerPosition.Opposite) ? true : false);
+            _scoreBox.YourBid = ((e.HighBidder == PlayerPosition.Self || e.HighBidder == PlayerPosition.Across) ? true : false);
             // Bids below 14 are shown as they are. From 14 on the shown value doubles each step:
             // 14 gives 14, 15 gives 28, 16 gives 56.
             _scoreBox.Bid = (e.HighBid < 14 ? e.HighBid : ((int)Math.Pow(2, e.HighBid - 14) * 14));
@@ -938,7 +941,7 @@ namespace Prideza.UI {
             // Other players only show backs, so any dealt cards beyond what tops the hand up to
             // NewHandSize are dropped from the front.
             if(e.CardsDealt.Count > distribute
-                && e.CardsLocation != PlayerPosition.Local)
+                && e.CardsLocation != PlayerPosition.Self)
                 e.CardsDealt.RemoveRange(0, e.CardsDealt.Count - distribute);
 
             CommonSounds.Play("CardSlide");
@@ -964,14 +967,14 @@ namespace Prideza.UI {
                     buffer = totalWidth * 2 / 3;
                     break;
 
-                case PlayerPosition.Opposite:
+                case PlayerPosition.Across:
                     DISP_AXIS_WIDTH = 1;
                     rotation = 2f;
                     totalWidth = boundry.Height * 80 / 100;
                     buffer = totalWidth * 2 / 3;
                     break;
 
-                case PlayerPosition.Local:
+                case PlayerPosition.Self:
                 default:
                     DISP_AXIS_WIDTH = 1;
                     rotation = 0f;
@@ -985,7 +988,7 @@ namespace Prideza.UI {
             foreach (int cd in e.CardsDealt) {
                 // The value 52 marks a face-down placeholder for hidden hands. CardPlayed and
                 // NoteBury later write the real value into it.
-                PlayingCard pc = new PlayingCard(CommonGraphics.CardSheet, (e.CardsLocation == PlayerPosition.Local ? cd : 52));
+                PlayingCard pc = new PlayingCard(CommonGraphics.CardSheet, (e.CardsLocation == PlayerPosition.Self ? cd : 52));
                 pc.Scale = handScale;
                 pc.Rotation = rotation * MathHelper.PiOver2;
 
@@ -1006,7 +1009,7 @@ namespace Prideza.UI {
             int count = ((e.IsDealer && e.CulledHand.Count < 6) ? 3 : _cards[e.PlayerCulled].Count - e.CulledHand.Count);
             
             //random removal if not local player
-            if (e.PlayerCulled != PlayerPosition.Local) {
+            if (e.PlayerCulled != PlayerPosition.Self) {
                 for (int a = 0; a < count; a++) {
                     // Hidden hands are all placeholders, so the first count cards are taken.
                     _deletionBuffer[e.PlayerCulled].Add(_cards[e.PlayerCulled][a]);
@@ -1021,7 +1024,7 @@ namespace Prideza.UI {
         protected void CardPlayed(CardPlayedEventArgs e) {
             PlayingCard stay;
             //if it's not from the local player, map placeholder card to the played card
-            if (e.Player != PlayerPosition.Local) {
+            if (e.Player != PlayerPosition.Self) {
                 // Claims the last face-down placeholder and gives it the real value before it
                 // moves to the table.
                 stay = _cards[e.Player].LastOrDefault(pc => pc.CardValue == 52);
@@ -1037,7 +1040,7 @@ namespace Prideza.UI {
             if (stay != null) {
                 CommonSounds.Play("PlayCard");
 
-                while (!_deletionBuffer.ContainsKey(e.Player) || !_additionBuffer.ContainsKey(PlayerPosition.None)) ;
+                while (!_deletionBuffer.ContainsKey(e.Player) || !_additionBuffer.ContainsKey(PlayerPosition.Center)) ;
                 
                 stay.Tint = Color.White;
 
@@ -1045,12 +1048,12 @@ namespace Prideza.UI {
                     stay.ShowValue = true;
                 
                 _deletionBuffer[e.Player].Add(stay);
-                _additionBuffer[PlayerPosition.None].Add(stay);
+                _additionBuffer[PlayerPosition.Center].Add(stay);
 
                 //find played card offset compensation
                 float xdir = 1f;
                 float ydir = 1f;
-                if (e.Player == PlayerPosition.Opposite || e.Player == PlayerPosition.Local) {
+                if (e.Player == PlayerPosition.Across || e.Player == PlayerPosition.Self) {
                     // Cards from the top and bottom stop at 80% of the vertical distance, and side
                     // cards at 80% of the horizontal distance, so the four played cards do not
                     // cover each other.
@@ -1081,12 +1084,12 @@ namespace Prideza.UI {
 
             Dictionary<PlayerPosition, float> originMap = new Dictionary<PlayerPosition, float>();
 
-            originMap.Add(PlayerPosition.Local, 0f);
-            originMap.Add(PlayerPosition.Opposite, (float)Math.PI);
+            originMap.Add(PlayerPosition.Self, 0f);
+            originMap.Add(PlayerPosition.Across, (float)Math.PI);
             originMap.Add(PlayerPosition.Left, (float)Math.PI / 2);
             originMap.Add(PlayerPosition.Right, ((float)Math.PI / 2) * 3);
 
-            PlayerPosition[] poses = new PlayerPosition[] { PlayerPosition.Local, PlayerPosition.Left, PlayerPosition.Opposite, PlayerPosition.Right };
+            PlayerPosition[] poses = new PlayerPosition[] { PlayerPosition.Self, PlayerPosition.Left, PlayerPosition.Across, PlayerPosition.Right };
 
             foreach (PlayingCard pc in _playedCards) {
                 PlayerPosition dest = e.Winner;
@@ -1125,8 +1128,8 @@ namespace Prideza.UI {
         }
 
         protected void ClearPlayedCard(object sender, EffectFinishedEventArgs e) {
-            while (!_deletionBuffer.ContainsKey(PlayerPosition.None)) ;
-            _deletionBuffer[PlayerPosition.None].Add(e.EffectTarget as PlayingCard);
+            while (!_deletionBuffer.ContainsKey(PlayerPosition.Center)) ;
+            _deletionBuffer[PlayerPosition.Center].Add(e.EffectTarget as PlayingCard);
         }
 
         protected void HandCompleted(TotalPointsEventArgs e) {
@@ -1162,7 +1165,7 @@ namespace Prideza.UI {
                 animationsTriggered = true;
             }
 
-            if (e.Position == PlayerPosition.Local) {
+            if (e.Position == PlayerPosition.Self) {
                 if (animationsTriggered) {
                     CommonSounds.Play("OutOfCards");
                 }
@@ -1202,7 +1205,7 @@ namespace Prideza.UI {
             _drawShine = true;
             suggestion = null;
 
-            if (_requestedPosition == PlayerPosition.Local && _cards.ContainsKey(PlayerPosition.Local) && _cards[PlayerPosition.Local].Count > 0) {
+            if (_requestedPosition == PlayerPosition.Self && _cards.ContainsKey(PlayerPosition.Self) && _cards[PlayerPosition.Self].Count > 0) {
                 //calculate trump min and max, and offsuit right
                 int start = (_scoreBox.Suit ) * 13;
                 // rj is the same-colour partner suit, two suits along. Its rank-3 card counts as a
@@ -1223,11 +1226,11 @@ namespace Prideza.UI {
                 }
 
                 //stash possibles as hints
-                PlayingCard hint = _cards[PlayerPosition.Local].Where(pc => Match.LocalMatch.isTrump(pc.CardValue, _scoreBox.Suit)).OrderBy(pc => pc.Location.X).FirstOrDefault();
-                PlayingCard ltrump = _cards[PlayerPosition.Local].Where(pc => Match.LocalMatch.isTrump(pc.CardValue, _scoreBox.Suit) && pc.CardValue % 13 != 3).OrderBy(pc => pc.Location.X).FirstOrDefault();
-                PlayingCard htrump = _cards[PlayerPosition.Local].Where(pc => Match.LocalMatch.isTrump(pc.CardValue, _scoreBox.Suit)).OrderBy(pc => pc.Location.X).LastOrDefault();
-                PlayingCard off = _cards[PlayerPosition.Local].Where(pc => !Match.LocalMatch.isTrump(pc.CardValue, _scoreBox.Suit)).FirstOrDefault();
-                PlayingCard jtrump = _cards[PlayerPosition.Local].Where(pc => Match.LocalMatch.isTrump(pc.CardValue, _scoreBox.Suit) && pc.CardValue % 13 == 3).FirstOrDefault();
+                PlayingCard hint = _cards[PlayerPosition.Self].Where(pc => Match.LocalMatch.isTrump(pc.CardValue, _scoreBox.Suit)).OrderBy(pc => pc.Location.X).FirstOrDefault();
+                PlayingCard ltrump = _cards[PlayerPosition.Self].Where(pc => Match.LocalMatch.isTrump(pc.CardValue, _scoreBox.Suit) && pc.CardValue % 13 != 3).OrderBy(pc => pc.Location.X).FirstOrDefault();
+                PlayingCard htrump = _cards[PlayerPosition.Self].Where(pc => Match.LocalMatch.isTrump(pc.CardValue, _scoreBox.Suit)).OrderBy(pc => pc.Location.X).LastOrDefault();
+                PlayingCard off = _cards[PlayerPosition.Self].Where(pc => !Match.LocalMatch.isTrump(pc.CardValue, _scoreBox.Suit)).FirstOrDefault();
+                PlayingCard jtrump = _cards[PlayerPosition.Self].Where(pc => Match.LocalMatch.isTrump(pc.CardValue, _scoreBox.Suit) && pc.CardValue % 13 == 3).FirstOrDefault();
 
                 PlayingCard mltrump = _playedCards.Where(pc => Match.LocalMatch.isTrump(pc.CardValue, _scoreBox.Suit)).OrderBy(pc => pc.CardValue % 13).LastOrDefault();
 
@@ -1331,7 +1334,7 @@ namespace Prideza.UI {
                                     // already played to this trick.
                                     if (_playedCards.Count(pc => (int)Math.Round(pc.Rotation / MathHelper.PiOver2) % 4 == 1) == 0) {
                                         //rail the joker...
-                                        if (htrump != null && (mrtrump != null || (_cards.ContainsKey(PlayerPosition.Opposite) && _cards[PlayerPosition.Opposite].Count == 0))) {
+                                        if (htrump != null && (mrtrump != null || (_cards.ContainsKey(PlayerPosition.Across) && _cards[PlayerPosition.Across].Count == 0))) {
                                             suggestion = htrump;
                                             return;
                                         }
@@ -1411,7 +1414,7 @@ namespace Prideza.UI {
 
         protected void NoteBury(BuryEventArgs e) {
             List<PlayingCard> pcs = new List<PlayingCard>();
-            if (e.Player != PlayerPosition.Local) {
+            if (e.Player != PlayerPosition.Self) {
                 // The values are only shown for as many buried cards as the hidden hand still
                 // holds.
                 for (int i = 0; i < e.Buried.Count && i < _cards[e.Player].Count; i++) {
@@ -1432,17 +1435,17 @@ namespace Prideza.UI {
             int start = pcs.Count / 2;
             for (int i = 0; i < pcs.Count; i++) {
                 PlayingCard pc = pcs[i];
-                while (!_deletionBuffer.ContainsKey(e.Player) || !_additionBuffer.ContainsKey(PlayerPosition.None)) ;
+                while (!_deletionBuffer.ContainsKey(e.Player) || !_additionBuffer.ContainsKey(PlayerPosition.Center)) ;
 
                 _deletionBuffer[e.Player].Add(pc);
-                _additionBuffer[PlayerPosition.None].Add(pc);
+                _additionBuffer[PlayerPosition.Center].Add(pc);
 
                 //find played card offset compensation
                 float xdir = 1f;
                 float ydir = 1f;
                 float xdisp = 0;
                 float ydisp = 0;
-                if (e.Player == PlayerPosition.Opposite || e.Player == PlayerPosition.Local) {
+                if (e.Player == PlayerPosition.Across || e.Player == PlayerPosition.Self) {
                     xdisp = pc.Texture.Width * pc.Scale * .375f / 13 * (i - start);
                     ydir = .5f;
                 } else if (e.Player == PlayerPosition.Left || e.Player == PlayerPosition.Right) {
@@ -1521,7 +1524,7 @@ namespace Prideza.UI {
         }
 
         private void control_RightPressed(object sender, EventArgs e) {
-            List<PlayingCard> hand = _cards[PlayerPosition.Local];
+            List<PlayingCard> hand = _cards[PlayerPosition.Self];
             if (Enabled && cursorPosition < hand.Count - 1 && !_gameOver) {
                 MoveCursorRight();
             }
@@ -1534,22 +1537,22 @@ namespace Prideza.UI {
         private void control_ConfirmPressed(object sender, EventArgs e) {
 
             if (bury) {
-                int bc = (_cards[PlayerPosition.Local].Count - 6);
+                int bc = (_cards[PlayerPosition.Self].Count - 6);
 
                 // Confirm toggles the card under the cursor. Once the count to bury is reached,
                 // confirm can only remove cards. The count is the hand size minus 6.
-                if (toBury.Count < bc && !toBury.Contains(_cards[PlayerPosition.Local][cursorPosition])) {
-                    toBury.Add(_cards[PlayerPosition.Local][cursorPosition]);
+                if (toBury.Count < bc && !toBury.Contains(_cards[PlayerPosition.Self][cursorPosition])) {
+                    toBury.Add(_cards[PlayerPosition.Self][cursorPosition]);
                 } else {
-                    toBury.Remove(_cards[PlayerPosition.Local][cursorPosition]);
+                    toBury.Remove(_cards[PlayerPosition.Self][cursorPosition]);
                 }
             } else {
                 if (Enabled 
                     && CardSelectedHandler != null 
                     && !Manager.Animating
-                    && 0 <= cursorPosition && cursorPosition < _cards[PlayerPosition.Local].Count) {
+                    && 0 <= cursorPosition && cursorPosition < _cards[PlayerPosition.Self].Count) {
 
-                    int card = _cards[PlayerPosition.Local][cursorPosition].CardValue;
+                    int card = _cards[PlayerPosition.Self][cursorPosition].CardValue;
                     CardSelectedHandler(this, new CardSelectedEventArgs(card));
                 }
             }
@@ -1594,7 +1597,7 @@ namespace Prideza.UI {
         }
 
         private void XPressed(object sender, EventArgs e) {
-            int bc = (_cards[PlayerPosition.Local].Count - 6);
+            int bc = (_cards[PlayerPosition.Self].Count - 6);
 
             if (bury) {
                 if (BuryCardsSelectedHandler != null && toBury.Count == bc) {

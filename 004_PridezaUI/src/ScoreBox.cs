@@ -5,6 +5,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 
 using Prideza.UI.Animation;
+using BasicEffect = Prideza.UI.Animation.BasicEffect;
 
 namespace Prideza.UI
 {

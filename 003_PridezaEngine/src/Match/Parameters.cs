@@ -18,9 +18,8 @@ namespace Prideza.Engine.Match
 
             get
             {
-                // True only when partner and first opponent are Public and the second opponent is
-                // AI.
-                return (Partner == SeatPrivacy.Public && Opponent1 == SeatPrivacy.Public && Opponent2 == SeatPrivacy.AI);
+                // True only when partner and both opponents are AI.
+                return (Partner == SeatPrivacy.AI && Opponent1 == SeatPrivacy.AI && Opponent2 == SeatPrivacy.AI);
             }
         
         }
@@ -41,9 +40,9 @@ namespace Prideza.Engine.Match
         {
             get
             {
-                // Counts the seats that are not Public: 1 for seat 0, plus one for each of
-                // Partner, Opponent1 and Opponent2 that is not Public.
-                return 4 - (Partner != SeatPrivacy.Public ? 0 : 1) - (Opponent1 != SeatPrivacy.Public ? 0 : 1) - (Opponent2 != SeatPrivacy.Public ? 0 : 1);
+                // Counts the seats that are not AI: 1 for seat 0, plus one for each of
+                // Partner, Opponent1 and Opponent2 that is not AI.
+                return 4 - (Partner != SeatPrivacy.AI ? 0 : 1) - (Opponent1 != SeatPrivacy.AI ? 0 : 1) - (Opponent2 != SeatPrivacy.AI ? 0 : 1);
             }
         
         }

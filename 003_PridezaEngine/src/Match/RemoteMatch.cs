@@ -82,6 +82,7 @@ namespace Prideza.Engine.Match
                 responder.BidPlaced += lp.SendBid;
                 responder.SuitPlaced += lp.SendSuit;
                 responder.CardSelected += lp.SendCard;
+                responder.BuryCardsSelected += lp.SendBury;
             }
             // Host messages reach this match only after this subscription, so no state updates
             // arrive before the UI is attached.
@@ -98,6 +99,7 @@ namespace Prideza.Engine.Match
                 responder.BidPlaced -= lp.SendBid;
                 responder.SuitPlaced -= lp.SendSuit;
                 responder.CardSelected -= lp.SendCard;
+                responder.BuryCardsSelected -= lp.SendBury;
             }
             SessionManager.DataReceived -= DataReceived;
             SessionManager.Session.SessionEnded -= SessionEnded;
@@ -158,11 +160,11 @@ namespace Prideza.Engine.Match
         {
             var message = Message.ParseData(e.RawData);
             switch (message.MessageType) {
-                case MessageType.CullHand:
+                case MessageType.HostCullHand:
                     CullPlayer((HostCullHandMessage)message);
                     break;
 
-                case MessageType.Deal:
+                case MessageType.HostDealCards:
                     DistributeCards((HostDealMessage)message);
                     break;
 
@@ -170,11 +172,11 @@ namespace Prideza.Engine.Match
                     SetBidOrder((HostDeckMessage)message);
                     break;
 
-                case MessageType.HandPoints:
+                case MessageType.HostHandPoints:
                     NoteHandPoints((HostHandPointsMessage)message);
                     break;
 
-                case MessageType.PlayCard:
+                case MessageType.HostPlayCard:
                     NotePlay((HostPlayCardMessage)message);
                     break;
 
@@ -182,19 +184,19 @@ namespace Prideza.Engine.Match
                     PlayerNameChange((HostPlayerNameChange)message);
                     break;
 
-                case MessageType.PlayerGone:
+                case MessageType.HostPlayerOut:
                     PlayerOut((HostPlayerOutMessage)message);
                     break;
 
-                case MessageType.RegisterPlayer:
+                case MessageType.HostRegisterMessage:
                     RegisterPlayer((HostRegisterMessage)message);
                     break;
 
-                case MessageType.RoundPoints:
+                case MessageType.HostRoundPoints:
                     NoteRoundPoints((HostRoundPointsMessage)message);
                     break;
 
-                case MessageType.SuitSelect:
+                case MessageType.HostSuit:
                     _trump = ((HostSuitMessage)message).Suit;
                     break;
             }
@@ -250,9 +252,7 @@ namespace Prideza.Engine.Match
         protected void NotePlay(HostPlayCardMessage playMessage)
         {
             foreach (var p in _player) {
-                // The local player's own plays are skipped here, because that player updates its
-                // own hand when it sends the card.
-                if (p.Id == playMessage.Player && p.GetType() != typeof(LocalPlayer)) {
+                if (p.Id == playMessage.Player) {
                     p.Hand.Remove(playMessage.CardPlayed);
                     p.CurrentPlay = new List<int>() { playMessage.CardPlayed };
                     return;

@@ -228,40 +228,40 @@ namespace Prideza.Engine.Player
             Message message = (Message)e.Argument;
             switch (message.MessageType)
             {
-                case MessageType.BID:
+                case MessageType.HostBidRequest:
                     MakeBid((HostBidRequestMessage)message);
                     break;
-                case MessageType.BURY:
+                case MessageType.HostBury:
                     NoteBury((HostBuryMessage)message);
                     break;
-                case MessageType.BURYCARDS:
+                case MessageType.HostBuryRequest:
                     BuryCards((HostBuryRequestMessage)message);
                     break;
-                case MessageType.CULL:
+                case MessageType.HostCullHand:
                     NoteCull((HostCullHandMessage)message);
                     break;
-                case MessageType.HP:
+                case MessageType.HostHandPoints:
                     NoteHandOver((HostHandPointsMessage)message);
                     break;
-                case MessageType.HIGH:
+                case MessageType.HostHighBid:
                     NoteBid((HostHighBidMessage)message);
                     break;
-                case MessageType.PLAYCARD:
+                case MessageType.HostPlayCard:
                     NotePlayedCard((HostPlayCardMessage)message);
                     break;
-                case MessageType.OUT:
+                case MessageType.HostPlayerOut:
                     NotePlayerOut((HostPlayerOutMessage)message);
                     break;
-                case MessageType.REQUESTCARD:
+                case MessageType.HostPlayRequest:
                     GetCard((HostPlayRequestMessage)message);
                     break;
-                case MessageType.RP:
+                case MessageType.HostRoundPoints:
                     NoteRoundOver((HostRoundPointsMessage)message);
                     break;
-                case MessageType.SETSUIT:
+                case MessageType.HostSuit:
                     SetSuit((HostSuitMessage)message);
                     break;
-                case MessageType.REQUESTSUIT:
+                case MessageType.HostSuitRequest:
                     GetSuit((HostSuitRequestMessage)message);
                     break;
                 default:
@@ -351,8 +351,8 @@ namespace Prideza.Engine.Player
 
                         // Minimum bids from 7 to 13 map to even slots of suitBias: a minimum of 9
                         // gives (9 - 7) * 2 = 4, which holds 44. A minimum of 14 or more maps to
-                        // slot 14 (value 90). A minimum below 7 gives a negative index and throws.
-                        int suitIndex = (bidMessage.Minimum < 14) ? (bidMessage.Minimum - 7) * 2 : 14;
+                        // slot 14 (value 90). A minimum below 7 keeps the first slot.
+                        int suitIndex = (bidMessage.Minimum < 14) ? Math.Max(bidMessage.Minimum - 7, 0) * 2 : 14;
                         int minimum = suitBias[suitIndex];
                         
                         // Check if bid is acceptable
@@ -433,14 +433,14 @@ namespace Prideza.Engine.Player
         protected PlayerPosition GetPosition(Guid targetId)
         {
             // The seat is worked out by walking the Left links. Any id that matches none of the
-            // three others, including this agent's own id, is reported as Me.
+            // three others, including this agent's own id, is reported as Self.
             if (targetId == Left.Id)
             {
                 return PlayerPosition.Left;
             }
             else if (targetId == Left.Left.Id)
             {
-                return PlayerPosition.Partner;
+                return PlayerPosition.Across;
             }
             else if (targetId == Left.Left.Left.Id)
             {
@@ -448,7 +448,7 @@ namespace Prideza.Engine.Player
             }
             else
             {
-                return PlayerPosition.Me;
+                return PlayerPosition.Self;
             }
         }
 
@@ -709,7 +709,7 @@ namespace Prideza.Engine.Player
             int hiddenTrump = this.Hand.Where(h => (h % 13) == 3 && LocalMatch.isTrump(h, this.Suit)).Count();
             int hiddenCounter = _trumpsLeft.Where(t => (t % 13) == 3).Count() - hiddenTrump;
 
-            if (canOff || !LocalMatch.isTrump(_playedThisRound[PlayerPosition.Partner], Suit))
+            if (canOff || !LocalMatch.isTrump(_playedThisRound[PlayerPosition.Across], Suit))
             {
                 if (hiddenCounter > 0)
                 {
@@ -741,7 +741,7 @@ namespace Prideza.Engine.Player
 
                 // When trump is tight or the partner is already winning, the agent plays its
                 // rank-3 trump onto the trick.
-                if (tightTrump || LocalMatch.CompareCards(_playedThisRound[PlayerPosition.Partner], _playedThisRound[PlayerPosition.Right], Suit) > 0)
+                if (tightTrump || LocalMatch.CompareCards(_playedThisRound[PlayerPosition.Across], _playedThisRound[PlayerPosition.Right], Suit) > 0)
                 {
                     cardPlayed = GetSpecificCardValue(3, false);
                 }
@@ -771,7 +771,7 @@ namespace Prideza.Engine.Player
                 {
                     cardPlayed = GetHigherCard(_playedThisRound[PlayerPosition.Right], true);
                 }
-                else if (!LocalMatch.isTrump(_playedThisRound[PlayerPosition.Right], Suit) || LocalMatch.CompareCards(_playedThisRound[PlayerPosition.Partner], _playedThisRound[PlayerPosition.Right], Suit) > 0)
+                else if (!LocalMatch.isTrump(_playedThisRound[PlayerPosition.Right], Suit) || LocalMatch.CompareCards(_playedThisRound[PlayerPosition.Across], _playedThisRound[PlayerPosition.Right], Suit) > 0)
                 {
                     cardPlayed = GetSpecificCardValue(3, true);
                 }
@@ -787,7 +787,7 @@ namespace Prideza.Engine.Player
                 int hiddenCounter = _trumpsLeft.Where(t => (t % 13) == 3).Count() - hiddenTrump;
                 // && binds tighter than ||, so the rank-3 card is also played when trump is tight,
                 // whoever is winning.
-                if (LocalMatch.CompareCards(_playedThisRound[PlayerPosition.Partner], _playedThisRound[PlayerPosition.Left], Suit) > 0 && LocalMatch.CompareCards(_playedThisRound[PlayerPosition.Partner], _playedThisRound[PlayerPosition.Right], Suit) > 0 || tightTrump)
+                if (LocalMatch.CompareCards(_playedThisRound[PlayerPosition.Across], _playedThisRound[PlayerPosition.Left], Suit) > 0 && LocalMatch.CompareCards(_playedThisRound[PlayerPosition.Across], _playedThisRound[PlayerPosition.Right], Suit) > 0 || tightTrump)
                 {
                     cardPlayed = GetSpecificCardValue(3, false);
                 }
@@ -1006,7 +1006,7 @@ namespace Prideza.Engine.Player
                                                 3 + relIndex, 2 + startIndex, 1 + startIndex, startIndex};
             // The out flags are reset each time trump is set. ProcessAssist reads _playerOut[Left]
             // and would throw if SetSuit had not run first.
-            _playerOut = new Dictionary<PlayerPosition, bool> { { PlayerPosition.Left, false }, { PlayerPosition.Partner, false }, { PlayerPosition.Right, false }, { PlayerPosition.Me, false } };
+            _playerOut = new Dictionary<PlayerPosition, bool> { { PlayerPosition.Left, false }, { PlayerPosition.Across, false }, { PlayerPosition.Right, false }, { PlayerPosition.Self, false } };
         }
 
         /// <summary>
@@ -1039,25 +1039,25 @@ namespace Prideza.Engine.Player
             // the queue. Bury and request messages are ignored here.
             switch (information.MessageType)
             {
-                case MessageType.CULL:
+                case MessageType.HostCullHand:
                     NoteCull((HostCullHandMessage)information);
                     break;
-                case MessageType.HP:
+                case MessageType.HostHandPoints:
                     NoteHandOver((HostHandPointsMessage)information);
                     break;
-                case MessageType.HIGH:
+                case MessageType.HostHighBid:
                     NoteBid((HostHighBidMessage)information);
                     break;
-                case MessageType.PLAYCARD:
+                case MessageType.HostPlayCard:
                     NotePlayedCard((HostPlayCardMessage)information);
                     break;
-                case MessageType.OUT:
+                case MessageType.HostPlayerOut:
                     NotePlayerOut((HostPlayerOutMessage)information);
                     break;
-                case MessageType.RP:
+                case MessageType.HostRoundPoints:
                     NoteRoundOver((HostRoundPointsMessage)information);
                     break;
-                case MessageType.SETSUIT:
+                case MessageType.HostSuit:
                     SetSuit((HostSuitMessage)information);
                     break;
                 default:

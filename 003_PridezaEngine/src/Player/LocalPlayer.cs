@@ -151,7 +151,7 @@ namespace Prideza.Engine.Player
 
             Message msg = (Message)e.Argument;
             EventArgs eventArgs = EventArgs.Empty;
-            PlayerPosition position = PlayerPosition.Player;
+            PlayerPosition position = PlayerPosition.Self;
             switch (msg.MessageType)
             {
                 case MessageType.GameAbandon:
@@ -172,7 +172,7 @@ namespace Prideza.Engine.Player
                 case MessageType.HostBidRequest:
                     var bidRequestMessage = (HostBidRequestMessage)msg;
                     eventArgs = new BidRequestedEventArgs(bidRequestMessage.Id, this.Id == bidRequestMessage.Id, bidRequestMessage.Minimum, bidRequestMessage.CanPass,
-                        this.Id == bidRequestMessage.Id || this.Id == Left.Left.Id);
+                        this.Id == bidRequestMessage.Id || bidRequestMessage.Id == Left.Left.Id);
                     break;
                 case MessageType.HostCullHand:
                     var cullMessage = (HostCullHandMessage)msg;
@@ -369,28 +369,28 @@ namespace Prideza.Engine.Player
         }
 
         /// <summary>
-        /// Seats are found by walking Left from this player: one step is Opponent, two is Partner,
-        /// three is OtherOpponent. Any id not found in those three steps, including this player's
-        /// own, maps to Player. Left, Left.Left and Left.Left.Left must all be set before any
+        /// Seats are found by walking Left from this player: one step is Left, two is Across,
+        /// three is Right. Any id not found in those three steps, including this player's
+        /// own, maps to Self. Left, Left.Left and Left.Left.Left must all be set before any
         /// positioned message is handled.
         /// </summary>
         protected PlayerPosition GetRelativePosition(Guid id)
         {
             if (Left.Id == id)
             {
-                return PlayerPosition.Opponent;
+                return PlayerPosition.Left;
             }
             else if (Left.Left.Id == id)
             {
-                return PlayerPosition.Partner;
+                return PlayerPosition.Across;
             }
             else if (Left.Left.Left.Id == id)
             {
-                return PlayerPosition.OtherOpponent;
+                return PlayerPosition.Right;
             }
             else
             {
-                return PlayerPosition.Player;
+                return PlayerPosition.Self;
             }
         }
 
@@ -402,19 +402,19 @@ namespace Prideza.Engine.Player
         {
             switch (position)
             {
-                case PlayerPosition.Opponent:
+                case PlayerPosition.Left:
                     if (Left == null) return "Opponent 1";
                     return Left.Name;
 
-                case PlayerPosition.Partner:
+                case PlayerPosition.Across:
                     if (Left == null || Left.Left == null) return "Partner";
                     return Left.Left.Name;
 
-                case PlayerPosition.OtherOpponent:
+                case PlayerPosition.Right:
                     if (Left == null || Left.Left == null || Left.Left.Left == null) return "Opponent 2";
                     return Left.Left.Left.Name;
 
-                case PlayerPosition.Player:
+                case PlayerPosition.Self:
                 default:
                     return this.Name;
             }

@@ -9,6 +9,7 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
 using Prideza.Engine;
+using Match = Prideza.Engine.Match;
 using IControl = Prideza.Input.IControl;
 
 namespace Prideza.UI.Menu
@@ -148,11 +149,11 @@ namespace Prideza.UI.Menu
                 var item = new UpDown<SeatPrivacy>(_items[i + 3], seatvalues[i], CommonGraphics.GameFont);
                 item.Location = start;
                 item.Size = new Vector2(width * 0.3f, 25);
-                // Each value is paired by position with its label: Remote shows "Public", Private
-                // shows "Private", Public shows "AI Only".
+                // Each value is paired by position with its label: Public shows "Public", Private
+                // shows "Private", AI shows "AI Only".
                 if (i > 0)
                     item.SetAllowedValues(new List<SeatPrivacy>() 
-                        { SeatPrivacy.Remote, SeatPrivacy.Private, SeatPrivacy.Public }, 
+                        { SeatPrivacy.Public, SeatPrivacy.Private, SeatPrivacy.AI }, 
                         new List<string>() { "Public", "Private", "AI Only" });
                 else
                     item.SetAllowedValues(new List<SeatPrivacy>() { SeatPrivacy.Filled }, new List<string>() { "Filled" });
@@ -163,7 +164,7 @@ namespace Prideza.UI.Menu
 
             _locations.Add(new Vector2(CommonGraphics.Render.Width / 2, _seatControls.Last().Location.Y + _seatControls.Last().Size.Y));
 
-            _confirm = new MenuItem(Game.GraphicsDevice, "OK", Color.Black, Color.SteelBlue, new Vector2(CommonGraphics.Render.Width / 2, _locations.Last().Y + 80), new Vector2(CommonGraphics.Render.Width / 5, CommonGraphics.Render.Height * 0.025f));
+            _confirm = new MenuItem(Game.GraphicsDevice, "OK", Color.Black, Color.SteelBlue, new Vector2(CommonGraphics.Render.Width / 2, _locations.Last().Y + 80), new Vector2(CommonGraphics.Render.Width / 5, CommonGraphics.Render.Height * 0.025f), null);
 
             // The divider texture is 20x1: 5 opaque white texels, then 15 texels fading linearly
             // from alpha 1 toward 1/15.

@@ -117,7 +117,7 @@ namespace Prideza.UI.Menu {
 			if(toReturn.Width % 2 == 1) {
 				int middle = toReturn.Width / 2;
 				for (int y = 2; y < toReturn.Height-2; y++) {
-					data[middle + y * toReturn.Width] = new Color(color.R, color.G, color.B, 200);
+					data[middle + y * toReturn.Width] = new Color((int)color.R, (int)color.G, (int)color.B, 200);
 				}
 			}
 
