@@ -99,6 +99,12 @@ namespace Prideza.Tests
         public void Choose(string label)
         {
             BasicMenu menu = Game.Components.OfType<BasicMenu>().Last(m => m.Enabled);
+            string above = null;
+            for (int i = 0; i < 12 && above != menu.ActiveItem.Label; i++)
+            {
+                above = menu.ActiveItem.Label;
+                Press(Keys.Up);
+            }
             for (int i = 0; i < 12 && !menu.ActiveItem.Label.StartsWith(label); i++)
             {
                 Press(Keys.Down);

@@ -87,7 +87,7 @@ namespace Prideza.Network
         {
             EndSession();
             _session = session;
-            _component = new SessionComponent(game);
+            _component = new SessionComponent(game, session);
             game.Components.Add(_component);
             if (SessionJoined != null)
             {
@@ -100,19 +100,26 @@ namespace Prideza.Network
         /// </summary>
         private class SessionComponent : GameComponent
         {
-            public SessionComponent(Game game)
+            private NetworkSession _updated;
+
+            public SessionComponent(Game game, NetworkSession session)
                 : base(game)
             {
+                _updated = session;
             }
 
             public override void Update(GameTime gameTime)
             {
-                NetworkSession session = _session;
-                session.Update();
-                foreach (LocalNetworkGamer gamer in session.LocalGamers)
+                // A handler earlier in this frame may have ended the session.
+                if (_session != _updated)
+                {
+                    return;
+                }
+                _updated.Update();
+                foreach (LocalNetworkGamer gamer in _updated.LocalGamers)
                 {
                     // A handler may leave the session; what is left of its packets goes with it.
-                    while (_session == session && gamer.IsDataAvailable)
+                    while (_session == _updated && gamer.IsDataAvailable)
                     {
                         NetworkGamer sender;
                         int length = gamer.ReceiveData(_buffer, out sender);
