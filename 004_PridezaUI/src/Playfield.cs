@@ -936,8 +936,10 @@ namespace Prideza.UI {
             if (prime && _cards[e.CardsLocation].Count == e.NewHandSize && !trump)
                 return;
 
-            int distribute = e.NewHandSize - _cards[e.CardsLocation].Count;            
-            
+            // NewHandSize is read when the deal reaches this seat, so a hand that has shrunk since
+            // (the dealer buried) can be below what is shown; then nothing is added.
+            int distribute = Math.Max(0, e.NewHandSize - _cards[e.CardsLocation].Count);
+
             // Other players only show backs, so any dealt cards beyond what tops the hand up to
             // NewHandSize are dropped from the front.
             if(e.CardsDealt.Count > distribute
