@@ -6,6 +6,8 @@ using System.Reflection;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
+using Prideza.Engine;
+using Prideza.Engine.Match;
 using Prideza.Network;
 using Prideza.UI;
 using Prideza.UI.Animation;
@@ -151,6 +153,7 @@ namespace Prideza.Tests
 
         public void Dispose()
         {
+            Parameters.Partner = Parameters.Opponent1 = Parameters.Opponent2 = SeatPrivacy.AI;
             SessionManager.EndSession();
             Game.Dispose();
             Guide.IsTrialMode = true;

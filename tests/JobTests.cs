@@ -85,21 +85,14 @@ namespace Prideza.Tests
                 Assert.Equal(62, Parameters.WinPoint);
                 h.Press(Keys.Space);
                 h.Press(Keys.Space);
-                try
-                {
-                    Assert.Equal(63, Parameters.WinPoint);
-                    Assert.Equal(7, Parameters.ForceBid);
-                    Assert.Equal(6, Parameters.LowBid);
-                    Assert.Equal(SeatPrivacy.Private, Parameters.Partner);
-                    Assert.Equal(SeatPrivacy.AI, Parameters.Opponent1);
-                    Assert.Null(h.Find<GameParameters>());
-                    Assert.NotNull(h.Find<Playfield>());
-                    Assert.False(SessionManager.Active);
-                }
-                finally
-                {
-                    Parameters.Partner = SeatPrivacy.AI;
-                }
+                Assert.Equal(63, Parameters.WinPoint);
+                Assert.Equal(7, Parameters.ForceBid);
+                Assert.Equal(6, Parameters.LowBid);
+                Assert.Equal(SeatPrivacy.Private, Parameters.Partner);
+                Assert.Equal(SeatPrivacy.AI, Parameters.Opponent1);
+                Assert.Null(h.Find<GameParameters>());
+                Assert.NotNull(h.Find<Playfield>());
+                Assert.False(SessionManager.Active);
             }
         }
 
@@ -275,37 +268,30 @@ namespace Prideza.Tests
                 SignedInGamer.SignIn(PlayerIndex.One);
                 TitleMenu title = h.ToMainMenu();
                 Parameters.Partner = SeatPrivacy.Public;
-                try
-                {
-                    h.Choose("Join Game");
-                    GameLobby lobby = h.Find<GameLobby>();
-                    Assert.True(SessionManager.Session.IsHost);
-                    NetworkSession guest = NetworkSession.Join(NetworkSession.Find(NetworkSessionType.SystemLink, 1)[0]);
-                    h.Frames(2);
-                    Assert.Equal(2, SessionManager.Session.RemoteGamers[0].Tag);
-                    guest.LocalGamers[0].IsReady = true;
-                    h.Press(Keys.Space);
-                    h.Press(Keys.Space);
-                    Playfield playfield = h.Find<Playfield>();
-                    Assert.NotNull(playfield);
-                    Assert.False(lobby.Enabled);
-                    guest.Dispose();
+                h.Choose("Join Game");
+                GameLobby lobby = h.Find<GameLobby>();
+                Assert.True(SessionManager.Session.IsHost);
+                NetworkSession guest = NetworkSession.Join(NetworkSession.Find(NetworkSessionType.SystemLink, 1)[0]);
+                h.Frames(2);
+                Assert.Equal(2, SessionManager.Session.RemoteGamers[0].Tag);
+                guest.LocalGamers[0].IsReady = true;
+                h.Press(Keys.Space);
+                h.Press(Keys.Space);
+                Playfield playfield = h.Find<Playfield>();
+                Assert.NotNull(playfield);
+                Assert.False(lobby.Enabled);
+                guest.Dispose();
 
-                    Parameters.WinPoint = 1;
-                    h.Until(() => (bool)GameHarness.Get(playfield, "_gameOver"), 400, h.PlayAnyCard);
-                    h.Press(Keys.Space);
-                    Assert.Null(h.Find<Playfield>());
-                    Assert.True(lobby.Enabled);
-                    Assert.Equal(NetworkSessionState.Lobby, SessionManager.Session.SessionState);
+                Parameters.WinPoint = 1;
+                h.Until(() => (bool)GameHarness.Get(playfield, "_gameOver"), 400, h.PlayAnyCard);
+                h.Press(Keys.Space);
+                Assert.Null(h.Find<Playfield>());
+                Assert.True(lobby.Enabled);
+                Assert.Equal(NetworkSessionState.Lobby, SessionManager.Session.SessionState);
 
-                    h.Press(Keys.Escape);
-                    Assert.False(SessionManager.Active);
-                    Assert.True(title.Enabled);
-                }
-                finally
-                {
-                    Parameters.Partner = SeatPrivacy.AI;
-                }
+                h.Press(Keys.Escape);
+                Assert.False(SessionManager.Active);
+                Assert.True(title.Enabled);
             }
         }
 

@@ -218,27 +218,20 @@ namespace Prideza.Tests
                 Parameters.Partner = SeatPrivacy.Public;
                 Parameters.Opponent1 = SeatPrivacy.Private;
                 Parameters.Opponent2 = SeatPrivacy.AI;
-                try
-                {
-                    h.Game.Components.Add(new GameLobby(h.Game, true));
-                    h.Frames(2);
-                    Assert.Equal(0, SessionManager.Session.Host.Tag);
-                    NetworkSession guest = NetworkSession.Join(NetworkSession.Find(NetworkSessionType.SystemLink, 1)[0]);
-                    h.Frames(2);
-                    Assert.Equal(2, SessionManager.Session.RemoteGamers[0].Tag);
-                    HostRegisterMessage seated = (HostRegisterMessage)Receive(guest);
-                    Assert.Equal(SessionManager.Session.Host.Id, seated.GamerId);
-                    Assert.Equal(0, seated.Seat);
-                    seated = (HostRegisterMessage)Receive(guest);
-                    Assert.Equal(guest.LocalGamers[0].Id, seated.GamerId);
-                    Assert.Equal(2, seated.Seat);
-                    Assert.Empty(NetworkSession.Find(NetworkSessionType.SystemLink, 1));
-                    guest.Dispose();
-                }
-                finally
-                {
-                    Parameters.Partner = Parameters.Opponent1 = Parameters.Opponent2 = SeatPrivacy.AI;
-                }
+                h.Game.Components.Add(new GameLobby(h.Game, true));
+                h.Frames(2);
+                Assert.Equal(0, SessionManager.Session.Host.Tag);
+                NetworkSession guest = NetworkSession.Join(NetworkSession.Find(NetworkSessionType.SystemLink, 1)[0]);
+                h.Frames(2);
+                Assert.Equal(2, SessionManager.Session.RemoteGamers[0].Tag);
+                HostRegisterMessage seated = (HostRegisterMessage)Receive(guest);
+                Assert.Equal(SessionManager.Session.Host.Id, seated.GamerId);
+                Assert.Equal(0, seated.Seat);
+                seated = (HostRegisterMessage)Receive(guest);
+                Assert.Equal(guest.LocalGamers[0].Id, seated.GamerId);
+                Assert.Equal(2, seated.Seat);
+                Assert.Empty(NetworkSession.Find(NetworkSessionType.SystemLink, 1));
+                guest.Dispose();
             }
         }
     }

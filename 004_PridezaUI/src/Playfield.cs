@@ -1100,7 +1100,7 @@ namespace Prideza.UI {
                 if (pc.CardValue % 13 == 0 && Match.LocalMatch.isTrump(pc.CardValue, _matchData.Trump)) {
                     // A joker-rank trump (rank 0) goes back to the player who played it. That
                     // player is worked out from its rotation, 0 to 3 quarter turns mapping to
-                    // Local, Left, Opposite, Right. The other cards go to the trick winner.
+                    // Self, Left, Across, Right. The other cards go to the trick winner.
                     int dir = ((int)Math.Round(pc.Rotation / MathHelper.PiOver2) % 4);
 
                     dest = poses[dir];
