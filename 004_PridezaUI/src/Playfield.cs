@@ -1236,7 +1236,7 @@ namespace Prideza.UI {
 
                 PlayingCard mltrump = _playedCards.Where(pc => Match.LocalMatch.isTrump(pc.CardValue, _scoreBox.Suit)).OrderBy(pc => pc.CardValue % 13).LastOrDefault();
 
-                // This is the card played from the Opposite seat, found by its rotation of two
+                // This is the card played from the Across seat, found by its rotation of two
                 // quarter turns.
                 PlayingCard mrtrump = _playedCards.Where(pc => (int)Math.Round(pc.Rotation / MathHelper.PiOver2) % 4 == 2).FirstOrDefault();
 
