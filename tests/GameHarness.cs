@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Diagnostics;
 using System.Linq;
 using System.Reflection;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
 using Prideza.Engine;
@@ -12,6 +14,7 @@ using Prideza.Network;
 using Prideza.UI;
 using Prideza.UI.Animation;
 using Prideza.UI.Menu;
+using Prideza.UI.Music;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -26,6 +29,8 @@ namespace Prideza.Tests
     {
         private readonly List<Keys> _keysDown;
 
+        private static readonly Type _openAL = typeof(SoundEffect).Assembly.GetType("Microsoft.Xna.Framework.Audio.OpenALSoundController");
+
         public readonly PridezaGame Game;
 
         public GameHarness(bool trial = true)
@@ -34,6 +39,9 @@ namespace Prideza.Tests
             // The animation manager is made once per process; each game here needs its own.
             typeof(Manager).GetField("_defaultInstance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             Game = new PridezaGame();
+            // Disposing a game shuts the sound system down, and MonoGame may not start it again for
+            // the next game of the same process.
+            _openAL.GetMethod("EnsureInitialized", BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Static).Invoke(null, null);
             // One update a frame, so a key held for one frame is one press.
             Game.IsFixedTimeStep = false;
             _keysDown = (List<Keys>)typeof(Keyboard).GetField("_keys", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
@@ -155,6 +163,13 @@ namespace Prideza.Tests
         {
             Parameters.Partner = Parameters.Opponent1 = Parameters.Opponent2 = SeatPrivacy.AI;
             SessionManager.EndSession();
+            // A song still loading would reach the sound system of the next game.
+            MusicManager music = Find<MusicManager>();
+            if (music != null)
+            {
+                BackgroundWorker loader = (BackgroundWorker)Get(music, "_loader");
+                Until(() => !loader.IsBusy, 10);
+            }
             Game.Dispose();
             Guide.IsTrialMode = true;
         }
