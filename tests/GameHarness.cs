@@ -38,6 +38,9 @@ namespace Prideza.Tests
             Guide.IsTrialMode = trial;
             // The animation manager is made once per process; each game here needs its own.
             typeof(Manager).GetField("_defaultInstance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            // MonoGame takes the first thread that touched it for the graphics thread; the tests
+            // may run on others, each test on one.
+            _threading.GetField("_mainThreadId", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, Environment.CurrentManagedThreadId);
             Game = new PridezaGame();
             // Disposing a game shuts the sound system down, and MonoGame may not start it again for
             // the next game of the same process.
@@ -50,8 +53,8 @@ namespace Prideza.Tests
 
         // What other threads ask the graphics thread to do; the game's own loop runs it every
         // frame, RunOneFrame does not.
-        private static readonly MethodInfo _runQueuedActions = typeof(Game).Assembly
-            .GetType("Microsoft.Xna.Framework.Threading").GetMethod("Run", BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Static);
+        private static readonly Type _threading = typeof(Game).Assembly.GetType("Microsoft.Xna.Framework.Threading");
+        private static readonly MethodInfo _runQueuedActions = _threading.GetMethod("Run", BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Static);
 
         public void Frames(int count)
         {
@@ -121,6 +124,20 @@ namespace Prideza.Tests
             }
             Assert.StartsWith(label, menu.ActiveItem.Label);
             Press(Keys.Space);
+        }
+
+        /// <summary>
+        /// Create Game from the main menu, with the parameters as they are outside trial.
+        /// </summary>
+        public Playfield CreateGame()
+        {
+            Choose("Create Game");
+            if (!Guide.IsTrialMode)
+            {
+                Press(Keys.Space);
+                Press(Keys.Space);
+            }
+            return Find<Playfield>();
         }
 
         private int _step;

@@ -48,10 +48,7 @@ namespace Prideza.Tests
             using (GameHarness h = new GameHarness(trial: false))
             {
                 TitleMenu title = h.ToMainMenu();
-                h.Choose("Create Game");
-                h.Press(Keys.Space);
-                h.Press(Keys.Space);
-                Playfield playfield = h.Find<Playfield>();
+                Playfield playfield = h.CreateGame();
                 Assert.NotNull(playfield);
                 Assert.False(title.Enabled);
                 Parameters.WinPoint = 1;
@@ -102,10 +99,7 @@ namespace Prideza.Tests
             using (GameHarness h = new GameHarness(trial: false))
             {
                 TitleMenu title = h.ToMainMenu();
-                h.Choose("Create Game");
-                h.Press(Keys.Space);
-                h.Press(Keys.Space);
-                Playfield playfield = h.Find<Playfield>();
+                Assert.NotNull(h.CreateGame());
                 h.Press(Keys.Enter);
                 Assert.NotNull(h.Find<Pause>());
                 h.Choose("Change Deck");
@@ -190,8 +184,7 @@ namespace Prideza.Tests
                 h.Choose("Hint Mode");
                 Assert.True(CommonGraphics.HintMode);
                 Assert.Equal("Hint Mode: On", title.ActiveItem.Label);
-                h.Choose("Create Game");
-                Playfield playfield = h.Find<Playfield>();
+                Playfield playfield = h.CreateGame();
                 h.Until(() => GameHarness.Get(playfield, "suggestion") != null, 300, h.PlayAnyCard);
             }
         }
