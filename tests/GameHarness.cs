@@ -29,6 +29,10 @@ namespace Prideza.Tests
     {
         private readonly List<Keys> _keysDown;
 
+        // What other threads ask the graphics thread to do; the game's own loop runs it every
+        // frame, RunOneFrame does not.
+        private static readonly Type _threading = typeof(Game).Assembly.GetType("Microsoft.Xna.Framework.Threading");
+        private static readonly MethodInfo _runQueuedActions = _threading.GetMethod("Run", BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Static);
         private static readonly Type _openAL = typeof(SoundEffect).Assembly.GetType("Microsoft.Xna.Framework.Audio.OpenALSoundController");
 
         public readonly PridezaGame Game;
@@ -50,11 +54,6 @@ namespace Prideza.Tests
             _keysDown = (List<Keys>)typeof(Keyboard).GetField("_keys", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
             Frames(2);
         }
-
-        // What other threads ask the graphics thread to do; the game's own loop runs it every
-        // frame, RunOneFrame does not.
-        private static readonly Type _threading = typeof(Game).Assembly.GetType("Microsoft.Xna.Framework.Threading");
-        private static readonly MethodInfo _runQueuedActions = _threading.GetMethod("Run", BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Static);
 
         public void Frames(int count)
         {
