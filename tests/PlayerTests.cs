@@ -8,6 +8,7 @@ using Prideza.Engine.Match;
 using Prideza.Engine.Player;
 using Prideza.Events;
 using Prideza.Network;
+using Prideza.Network.ActionMessages;
 using Prideza.Network.HostMessages;
 using Prideza.Network.PlayerMessages;
 using Xunit;
@@ -60,6 +61,24 @@ namespace Prideza.Tests
             List<BidRequestedEventArgs> requests = table.Shown.Cast<BidRequestedEventArgs>().ToList();
             Assert.Equal(new[] { false, true, true }, requests.Select(r => r.OurTeam));
             Assert.Equal(new[] { false, false, true }, requests.Select(r => r.CanBid));
+        }
+
+        [Fact]
+        public void ASeatHandsOutOneMessageUntilItsWorkerCompletes()
+        {
+            LocalPlayer player = new LocalPlayer(new LocalMatch((Profile)null), null);
+            ManualResetEventSlim gate = new ManualResetEventSlim();
+            int shown = 0;
+            player.UIEvent += (sender, e) => { gate.Wait(); Interlocked.Increment(ref shown); };
+            Queue<Message> queued = (Queue<Message>)GameHarness.Get(player, "_eventQueue");
+
+            player.SendMessage(new HostAbandonedMessage());
+            player.SendMessage(new HostAbandonedMessage());
+            player.ProcessNextMessage();
+            player.ProcessNextMessage();
+            Assert.Single(queued);
+            gate.Set();
+            Until(() => shown == 2, player.ProcessNextMessage);
         }
 
         [Fact]

@@ -803,23 +803,25 @@ namespace Prideza.UI {
 
         #region Event Handling
         /// <summary>
-        /// Starts at most one event per call. _state turns Running inside the worker, and Update
-        /// only calls this while Waiting with no animation, which keeps the events in order.
+        /// Starts at most one event per call. _state turns Running before the worker starts, and
+        /// Update only calls this while Waiting with no animation, which keeps the events in order.
         /// </summary>
         protected void ProcessNextEvent() {
-            if (_eventQueue.Count > 0) {
-                BackgroundWorker worker = new BackgroundWorker();
-                worker.DoWork += new DoWorkEventHandler(receiver_DoWork);
-                worker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(receiver_Completed);
-                worker.RunWorkerAsync(_eventQueue.Dequeue());
+            lock (_eventQueue) {
+                if (_eventQueue.Count > 0) {
+                    BackgroundWorker worker = new BackgroundWorker();
+                    worker.DoWork += new DoWorkEventHandler(receiver_DoWork);
+                    worker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(receiver_Completed);
+                    _state = UIState.Running;
+                    worker.RunWorkerAsync(_eventQueue.Dequeue());
+                }
             }
         }
 
         private void receiver_DoWork(object sender, DoWorkEventArgs e) {
 
-            // Set on the worker thread. Each animation's EffectFinished and the worker's
-            // completion both set it back to Waiting.
-            _state = UIState.Running;
+            // Each animation's EffectFinished and the worker's completion both set _state back
+            // to Waiting.
             if (e.Argument != null) {
                 Type t = e.Argument.GetType();
                 if (t == typeof(PlayerRegisteredEventArgs)) {
@@ -1480,7 +1482,9 @@ namespace Prideza.UI {
         }
 
         public void UIEvent(object sender, EventArgs e) {
-            _eventQueue.Enqueue(e);
+            lock (_eventQueue) {
+                _eventQueue.Enqueue(e);
+            }
         }
         #endregion
 

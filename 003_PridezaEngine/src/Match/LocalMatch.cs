@@ -50,20 +50,26 @@ namespace Prideza.Engine.Match
 
         public void ReceiveMessage(Message receivedMessage)
         {
-            _messageQueue.Enqueue(receivedMessage);
+            lock (_messageQueue)
+            {
+                _messageQueue.Enqueue(receivedMessage);
+            }
         }
 
         public void ProcessNextMessage()
         {
-            // A message is dequeued only while no worker is running. The worker sets Running
-            // itself, so a second call made before DoWork starts can still dequeue another
-            // message.
-            if(_messageQueue.Count > 0 && _currentRunState == RunState.Waiting)
+            // A message is dequeued only while no worker is running. Running is set before the
+            // worker starts, so a second call made before DoWork starts dequeues nothing.
+            lock (_messageQueue)
             {
-                BackgroundWorker receiver = new BackgroundWorker();
-                receiver.DoWork += new DoWorkEventHandler(receiver_DoWork);
-                receiver.RunWorkerCompleted += new RunWorkerCompletedEventHandler(receiver_Completed);
-                receiver.RunWorkerAsync(_messageQueue.Dequeue());
+                if(_messageQueue.Count > 0 && _currentRunState == RunState.Waiting)
+                {
+                    BackgroundWorker receiver = new BackgroundWorker();
+                    receiver.DoWork += new DoWorkEventHandler(receiver_DoWork);
+                    receiver.RunWorkerCompleted += new RunWorkerCompletedEventHandler(receiver_Completed);
+                    _currentRunState = RunState.Running;
+                    receiver.RunWorkerAsync(_messageQueue.Dequeue());
+                }
             }
         }
 
@@ -77,7 +83,6 @@ namespace Prideza.Engine.Match
 
         private void receiver_DoWork(object sender, DoWorkEventArgs e)
         {
-            _currentRunState = RunState.Running;
             Message nextMessage = (Message)e.Argument;
             switch (nextMessage.MessageType)
             {

@@ -186,7 +186,10 @@ namespace Prideza.Engine.Player
         /// <param name="incomingMessage">The incoming message.</param>
         public void ReceiveMessage(Message incomingMessage)
         {
-            _eventQueue.Enqueue(incomingMessage);
+            lock (_eventQueue)
+            {
+                _eventQueue.Enqueue(incomingMessage);
+            }
         }
 
         /// <summary>
@@ -197,13 +200,17 @@ namespace Prideza.Engine.Player
             // Only one message is handled at a time. A new worker starts only after
             // receiver_Completed has set Waiting again, so the caller must keep calling this to
             // drain the queue.
-            if (_eventQueue.Count > 0 && _currentRunState == RunState.Waiting)
+            lock (_eventQueue)
             {
-                // Start new thread
-                BackgroundWorker eventProcessor = new BackgroundWorker();
-                eventProcessor.DoWork += new DoWorkEventHandler(receiver_DoWork);
-                eventProcessor.RunWorkerCompleted += new RunWorkerCompletedEventHandler(receiver_Completed);
-                eventProcessor.RunWorkerAsync(_eventQueue.Dequeue());
+                if (_eventQueue.Count > 0 && _currentRunState == RunState.Waiting)
+                {
+                    // Start new thread
+                    BackgroundWorker eventProcessor = new BackgroundWorker();
+                    eventProcessor.DoWork += new DoWorkEventHandler(receiver_DoWork);
+                    eventProcessor.RunWorkerCompleted += new RunWorkerCompletedEventHandler(receiver_Completed);
+                    _currentRunState = RunState.Running;
+                    eventProcessor.RunWorkerAsync(_eventQueue.Dequeue());
+                }
             }
         }
 
@@ -222,9 +229,6 @@ namespace Prideza.Engine.Player
         /// </summary>
         private void receiver_DoWork(object sender, DoWorkEventArgs e)
         {
-            // Running is set on the worker thread, not before RunWorkerAsync. A second call to
-            // ProcessNextMessage in between could therefore start another worker.
-            _currentRunState = RunState.Running;
             Message message = (Message)e.Argument;
             switch (message.MessageType)
             {

@@ -124,7 +124,10 @@ namespace Prideza.Engine.Player
         public void ReceiveMessage(Message incomingMessage)
         {
             // Add the message to the processing queue
-            _eventQueue.Enqueue(incomingMessage);
+            lock (_eventQueue)
+            {
+                _eventQueue.Enqueue(incomingMessage);
+            }
         }
 
         public void ProcessNextMessage()
@@ -132,23 +135,22 @@ namespace Prideza.Engine.Player
             // Only one worker runs at a time, so messages are handled strictly in queue order. A
             // call while a worker is running does nothing, and the caller must keep polling to
             // drain the queue.
-            if (_eventQueue.Count > 0 && _currentRunState == RunState.Waiting)
+            lock (_eventQueue)
             {
-                // Asynchronous Worker to handle Network Events
-                BackgroundWorker receiver = new BackgroundWorker();
-                receiver.DoWork += new DoWorkEventHandler(receiver_DoWork);
-                receiver.RunWorkerCompleted += new RunWorkerCompletedEventHandler(receiver_Completed);
-                receiver.RunWorkerAsync(_eventQueue.Dequeue());
+                if (_eventQueue.Count > 0 && _currentRunState == RunState.Waiting)
+                {
+                    // Asynchronous Worker to handle Network Events
+                    BackgroundWorker receiver = new BackgroundWorker();
+                    receiver.DoWork += new DoWorkEventHandler(receiver_DoWork);
+                    receiver.RunWorkerCompleted += new RunWorkerCompletedEventHandler(receiver_Completed);
+                    _currentRunState = RunState.Running;
+                    receiver.RunWorkerAsync(_eventQueue.Dequeue());
+                }
             }
         }
 
         private void receiver_DoWork(object sender, DoWorkEventArgs e)
         {
-            // The state is set inside the worker rather than before RunWorkerAsync. A second
-            // ProcessNextMessage call made before the worker starts can therefore still see
-            // Waiting.
-            _currentRunState = RunState.Running;
-
             Message msg = (Message)e.Argument;
             EventArgs eventArgs = EventArgs.Empty;
             PlayerPosition position = PlayerPosition.Self;
