@@ -139,7 +139,7 @@ namespace Prideza.Tests
                 sent.Add(new HostDeckMessage(ids[3], Enumerable.Range(0, 52).ToArray()));
                 sent.Add(new HostDealMessage(ids[1], new List<int> { 0, 12, 5, 20, 30, 40, 41, 42, 43 }));
                 sent.Add(new HostSuitMessage(0, 8, ids[1]));
-                sent.Add(new HostCullHandMessage(ids[1], false, new List<int> { 0, 5, 12 }));
+                sent.Add(new HostCullHandMessage(ids[1], false, new List<int> { 12, 0, 5 }));
                 sent.Add(new HostDealMessage(ids[1], new List<int> { 1, 2, 3, 4 }));
                 sent.Add(new HostPlayCardMessage(ids[1], 5));
                 sent.Add(new HostPlayerNameChange(ids[2], "Robin"));
@@ -156,6 +156,7 @@ namespace Prideza.Tests
                 Assert.True(match.SuitAceDeuce(ids[1], 0));
                 IPlayer local = ((IPlayer[])GameHarness.Get(match, "_player"))[1];
                 Assert.Equal(new[] { 0, 12, 1, 2, 3, 4 }, local.Hand);
+                Assert.Equal(new[] { 12, 0, 5 }, table.Last<CardsCulledEventArgs>().CulledHand);
                 Assert.Equal(PlayerPosition.Self, table.Last<CardPlayedEventArgs>().Player);
 
                 table.Bury(0);

@@ -302,8 +302,9 @@ namespace Prideza.Engine.Match
             {
                 if(p.Id == cullMessage.CulledId) {
                     // The host's culled hand replaces the stored list outright rather than merging
-                    // into it.
-                    p.Hand = cullMessage.CulledHand;
+                    // into it. The seat gets its own copy: the message still goes to the local
+                    // player, and later deals grow the seat's list.
+                    p.Hand = new List<int>(cullMessage.CulledHand);
                     p.Hand.Sort();
                     return;
                 }
