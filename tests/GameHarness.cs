@@ -8,6 +8,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
+using Microsoft.Xna.Framework.Net;
 using Prideza.Engine;
 using Prideza.Engine.Match;
 using Prideza.Network;
@@ -42,6 +43,8 @@ namespace Prideza.Tests
             Guide.IsTrialMode = trial;
             // The animation manager is made once per process; each game here needs its own.
             typeof(Manager).GetField("_defaultInstance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            // The title menus of earlier games still listen for invitations; only this game's may.
+            typeof(NetworkSession).GetField("InviteAccepted", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             // MonoGame takes the first thread that touched it for the graphics thread; the tests
             // may run on others, each test on one.
             _threading.GetField("_mainThreadId", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, Environment.CurrentManagedThreadId);

@@ -349,17 +349,21 @@ namespace Prideza.Tests
         }
 
         [Fact]
-        public void AnInvitationIsListenedForButNoneCanBeAccepted()
+        public void AnAcceptedInvitationJoinsTheHostsLobby()
         {
             using (GameHarness h = new GameHarness(trial: false))
             {
                 SignedInGamer.SignIn(PlayerIndex.One);
                 TitleMenu title = h.ToMainMenu();
-                Delegate invited = (Delegate)typeof(NetworkSession).GetField("InviteAccepted",
-                    System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
-                Assert.Contains(title, invited.GetInvocationList().Select(d => d.Target));
-                Assert.Throws<InvalidOperationException>(() => SessionManager.AcceptInvitation(h.Game));
-                Assert.False(SessionManager.Active);
+                using (NetworkSession host = NetworkSession.Create(NetworkSessionType.PlayerMatch, 1, 4, 0))
+                {
+                    NetworkSession.AcceptInvitation(host);
+                    Assert.NotNull(h.Find<GameLobby>());
+                    Assert.False(title.Enabled);
+                    Assert.True(SessionManager.Active);
+                    host.Update();
+                    Assert.Single(host.RemoteGamers);
+                }
             }
         }
     }

@@ -37,7 +37,7 @@ namespace Microsoft.Xna.Framework.Net
         }
 
         /// <summary>
-        /// There are no invitations here, so nobody takes a private slot.
+        /// An invited gamer takes a public slot here too, so nobody takes a private slot.
         /// </summary>
         public bool IsPrivateSlot
         {

@@ -2,7 +2,8 @@
 // MonoGame lacks. There is no LAN or LIVE here: a session is found and joined among the
 // NetworkSession objects of the same process, one object for each machine in the session. Gamers,
 // readiness, game state and packets really travel between them, in order, and reach each machine
-// on its own Update().
+// on its own Update(). There is no Guide either: an invitation is only accepted from a test's own
+// call.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -30,6 +31,8 @@ namespace Microsoft.Xna.Framework.Net
     {
         // The sessions of this process that can still be found, one per host.
         private static readonly List<Link> _hosted = new List<Link>();
+        // The session of the invitation the local gamer accepted last.
+        private static Link _invited;
 
         private readonly Link _link;
         private readonly List<NetworkGamer> _gamers = new List<NetworkGamer>();
@@ -44,7 +47,7 @@ namespace Microsoft.Xna.Framework.Net
         public event EventHandler<NetworkSessionEndedEventArgs> SessionEnded;
 
         /// <summary>
-        /// Never raised: there is no invitation service here.
+        /// Raised when the local gamer accepts an invitation, which only AcceptInvitation does here.
         /// </summary>
         public static event EventHandler<InviteAcceptedEventArgs> InviteAccepted;
 
@@ -77,8 +80,7 @@ namespace Microsoft.Xna.Framework.Net
         {
             lock (_hosted)
             {
-                return _hosted.Where(l => l.SessionType == sessionType && l.OpenPublicSlots >= maxLocalGamers &&
-                    l.Host._sessionState == NetworkSessionState.Lobby)
+                return _hosted.Where(l => l.SessionType == sessionType && l.CanJoin(maxLocalGamers))
                     .Select(l => new AvailableNetworkSession(l)).ToList().AsReadOnly();
             }
         }
@@ -102,11 +104,32 @@ namespace Microsoft.Xna.Framework.Net
         }
 
         /// <summary>
-        /// There is no invitation service here, so there is never an invitation to join.
+        /// Takes the place of the Guide, where the local gamer accepts an invitation to a session of
+        /// this process. Only a test's own call uses it.
+        /// </summary>
+        internal static void AcceptInvitation(NetworkSession session)
+        {
+            _invited = session._link;
+            if (InviteAccepted != null)
+            {
+                InviteAccepted(null, new InviteAcceptedEventArgs());
+            }
+        }
+
+        /// <summary>
+        /// Joins the session of the invitation accepted last as Join does, while it is still in its
+        /// lobby with a public slot for each local gamer.
         /// </summary>
         public static NetworkSession JoinInvited(int maxLocalGamers)
         {
-            throw new InvalidOperationException("There is no invitation to join.");
+            lock (_hosted)
+            {
+                if (_invited == null || !_hosted.Contains(_invited) || !_invited.CanJoin(maxLocalGamers))
+                {
+                    throw new InvalidOperationException("There is no invitation to join.");
+                }
+            }
+            return Join(new AvailableNetworkSession(_invited));
         }
 
         // Seats the signed-in gamers of this machine and tells every machine of them.
@@ -360,6 +383,12 @@ namespace Microsoft.Xna.Framework.Net
             public int OpenPublicSlots
             {
                 get { lock (this) { return MaxGamers - PrivateGamerSlots - Machines.Sum(m => m._gamers.Count(g => g.IsLocal)); } }
+            }
+
+            // Still in its lobby, with a public slot for each of these gamers.
+            public bool CanJoin(int localGamers)
+            {
+                return OpenPublicSlots >= localGamers && Host._sessionState == NetworkSessionState.Lobby;
             }
         }
     }
