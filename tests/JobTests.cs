@@ -1,5 +1,9 @@
 using System;
+using System.Collections.Generic;
+using System.Diagnostics;
 using System.Linq;
+using System.Reflection;
+using System.Threading.Tasks;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
@@ -11,7 +15,9 @@ using Prideza.Network;
 using Prideza.Network.HostMessages;
 using Prideza.Network.PlayerMessages;
 using Prideza.UI.Music;
+using Prideza.Input;
 using Prideza.UI;
+using Prideza.UI.Animation;
 using Prideza.UI.Menu;
 using Xunit;
 
@@ -27,7 +33,10 @@ namespace Prideza.Tests
         {
             using (GameHarness h = new GameHarness())
             {
-                Assert.NotNull(h.Find<Splash>());
+                Splash splash = h.Find<Splash>();
+                Assert.NotNull(splash);
+                int finished = 0;
+                splash.SplashFinished += (sender, e) => finished++;
                 h.Press(Keys.Enter);
                 h.Until(() => h.Find<TitleMenu>() != null);
                 Assert.Null(h.Find<Splash>());
@@ -39,12 +48,36 @@ namespace Prideza.Tests
                 Assert.True((bool)GameHarness.Get(title, "_started"));
                 Assert.NotNull(Gamer.SignedInGamers[PlayerIndex.One]);
                 Assert.Equal("Create Game", title.ActiveItem.Label);
+
+                // The fades of the skipped splash screen run out without finishing it again.
+                Stopwatch fades = Stopwatch.StartNew();
+                h.Until(() => fades.Elapsed.TotalSeconds > 7, 10);
+                Assert.Equal(1, finished);
+
+                // With the active player cleared, a player is chosen again only by a press.
+                Control.ActivePlayer = null;
+                h.Frames(2);
+                Assert.Null(Control.ActivePlayer);
+                h.Press(Keys.Space);
+                Assert.Equal(PlayerIndex.One, Control.ActivePlayer);
+
+                // A caption too wide for its bar breaks at a space into two lines, and one that
+                // has no space stays whole.
+                Vector2 narrow = new Vector2(50, 100);
+                Assert.Equal("Hint\nMode", new MenuItem(h.Game.GraphicsDevice, "Hint Mode", Color.Black, Color.White, Vector2.Zero, narrow, null).Label);
+                Assert.Equal("Credits", new MenuItem(h.Game.GraphicsDevice, "Credits", Color.Black, Color.White, Vector2.Zero, narrow, null).Label);
             }
         }
 
         [Fact]
         public void LocalGamePlaysToTheWinPointAndReturnsToTheTitle()
         {
+            // A card moved with no scale (zero) keeps its size.
+            Element card = new Element(null);
+            card.Size = new Vector2(10, 15);
+            new BasicEffect(card, 100, new Vector2(5, 5), 0f, 0f).StepAnimation(100);
+            Assert.Equal(new Vector2(10, 15), card.Size);
+
             using (GameHarness h = new GameHarness(trial: false))
             {
                 TitleMenu title = h.ToMainMenu();
@@ -128,6 +161,11 @@ namespace Prideza.Tests
                 TitleMenu title = h.ToMainMenu();
                 h.Choose("Options");
                 h.Choose("Sound");
+                UpDown<int> fx = (UpDown<int>)GameHarness.Get(h.Find<SoundMenu>(), "_fxVolume");
+                Vector2 at = fx.Location;
+                fx.Location = at + new Vector2(0, 100);
+                Assert.Equal(at.Y + 100, ((Element)GameHarness.Get(fx, "_upButton")).Location.Y);
+                fx.Location = at;
                 h.Press(Keys.Left);
                 Assert.Equal(0.99f, CommonSounds.FXVolume, 3);
                 h.Press(Keys.Down);
@@ -242,6 +280,11 @@ namespace Prideza.Tests
                 Song current = (Song)GameHarness.Get(music, "_currentSong");
                 Song next = (Song)GameHarness.Get(music, "_nextSong");
                 Assert.NotEqual(current.Name, next.Name);
+
+                typeof(MusicManager).GetField("_songList", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(music, new List<string> { current.Name });
+                Task load = Task.Run(() => typeof(MusicManager).GetMethod("LoadNextSong", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(music, new object[] { null, null }));
+                Assert.True(load.Wait(10000), "the next song was never picked");
+                Assert.Equal(current.Name, ((Song)GameHarness.Get(music, "_nextSong")).Name);
             }
         }
 
@@ -281,6 +324,14 @@ namespace Prideza.Tests
                 Assert.Null(h.Find<Playfield>());
                 Assert.True(lobby.Enabled);
                 Assert.Equal(NetworkSessionState.Lobby, SessionManager.Session.SessionState);
+
+                // The seat of the guest who left during the game is still shown, so one who joins
+                // now finds no seat free.
+                NetworkSession late = NetworkSession.Join(NetworkSession.Find(NetworkSessionType.SystemLink, 1)[0]);
+                h.Frames(2);
+                Assert.Null(SessionManager.Session.RemoteGamers[0].Tag);
+                late.Dispose();
+                h.Frames(1);
 
                 h.Press(Keys.Escape);
                 Assert.False(SessionManager.Active);

@@ -8,6 +8,7 @@ using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Net;
 using Prideza.Engine;
 using Prideza.Engine.Match;
+using Prideza.Engine.Player;
 using Prideza.Events;
 using Prideza.Network;
 using Prideza.Network.ActionMessages;
@@ -179,6 +180,13 @@ namespace Prideza.Tests
                 SessionManager.StartHost(h.Game, NetworkSessionType.SystemLink, 2, 0);
                 NetworkSession guest = NetworkSession.Join(NetworkSession.Find(NetworkSessionType.SystemLink, 1)[0]);
                 h.Frames(1);
+
+                // A seat made from a name and id, as a guest's match makes it, reaches the gamer
+                // of that name.
+                RemotePlayer named = new RemotePlayer(SessionManager.Session.RemoteGamers[0].Gamertag, Guid.NewGuid(), new LocalMatch((Profile)null));
+                named.SendMessage(new HostBidRequestMessage(named.Id, 7, true));
+                Assert.Equal(named.Id, ((HostBidRequestMessage)Receive(guest)).Id);
+
                 foreach (NetworkGamer gamer in SessionManager.Session.AllGamers)
                 {
                     gamer.Tag = gamer.IsLocal ? 0 : 1;

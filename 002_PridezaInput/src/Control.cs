@@ -165,9 +165,8 @@ namespace Prideza.Input
 
             _keySpeed = new Dictionary<Keys, int>();
 
-            // ControllerSelected is attached once here. After a selection InternalStart stays
-            // null, so a later reset of ActivePlayer to null would pass the next Start or A press
-            // straight on as Pause or Confirm.
+            // ControllerSelected is attached here, and again each time the selection loop in
+            // Update runs, so a later reset of ActivePlayer to null waits for a new press.
             InternalStart += ControllerSelected;
 
             base.Initialize();
@@ -214,6 +213,9 @@ namespace Prideza.Input
                 else
                 {
                     PlayerIndex[] indices = { PlayerIndex.One, PlayerIndex.Two, PlayerIndex.Three, PlayerIndex.Four };
+
+                    // A selection made earlier left InternalStart null; it is armed again here.
+                    InternalStart = ControllerSelected;
 
                     foreach (PlayerIndex index in indices)
                     {
@@ -321,10 +323,8 @@ namespace Prideza.Input
             // If the buttons was down either on the gamepad or the keyboard, incorporate the ElapsedGameTime in milliceconds into it's value
             if (_gamePadState.IsButtonDown(gamePad) || _keyboardState.IsKeyDown(keyboard) || stick > tol)
             {
-                // Milliseconds is only the millisecond part of the TimeSpan, so a frame of one
-                // second or longer adds only its remainder.
-                _buttonHeld[index][gamePad] += time.Milliseconds;
-                _keyHeld[keyboard] += time.Milliseconds;
+                _buttonHeld[index][gamePad] += (int)time.TotalMilliseconds;
+                _keyHeld[keyboard] += (int)time.TotalMilliseconds;
             }
             else
             {

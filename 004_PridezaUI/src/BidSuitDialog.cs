@@ -199,8 +199,8 @@ namespace Prideza.UI
             Input.IControl control = (Input.IControl)Game.Services.GetService(typeof(Input.IControl));
             control.PausePressed += control_PausePressed;
 
-            // The pause handler is detached when this component leaves Game.Components, so the
-            // input service no longer keeps it alive.
+            // The pause handler, and this handler too, are detached when this component leaves
+            // Game.Components, so neither the input service nor the collection keeps it alive.
             Game.Components.ComponentRemoved += ReleasePause;
 
             _currentBid = -1;
@@ -213,6 +213,7 @@ namespace Prideza.UI
             {
                 Input.IControl control = (Input.IControl)Game.Services.GetService(typeof(Input.IControl));
                 control.PausePressed -= control_PausePressed;
+                Game.Components.ComponentRemoved -= ReleasePause;
             }
         }
 

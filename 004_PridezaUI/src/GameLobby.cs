@@ -178,8 +178,8 @@ namespace Prideza.UI
             int prevIndex = (forwardIndex + 3) % 4;
 
             SeatPrivacy[] spots = new SeatPrivacy[4];
-            // The host's own seat is marked Filled, so the local and private-slot pass below can
-            // only fill that seat.
+            // The host's own seat is marked Filled. The local and private-slot pass below fills
+            // that seat or a Private one.
             spots[forwardIndex] = SeatPrivacy.Filled;
             spots[reverseIndex] = Parameters.Opponent1;
             spots[partnerIndex] = Parameters.Partner;
@@ -190,7 +190,7 @@ namespace Prideza.UI
             {
                 for (int i = 0; i < _readyCheck.Count; i++)
                 {
-                    if (!_readyCheck[i].Checked.HasValue && spots[i] == SeatPrivacy.Filled)
+                    if (!_readyCheck[i].Checked.HasValue && (spots[i] == SeatPrivacy.Filled || spots[i] == SeatPrivacy.Private))
                     {
                         _readyCheck[i].Checked = false;
                         _readyCheck[i].Label = gamer.Gamertag;
@@ -221,9 +221,12 @@ namespace Prideza.UI
             }
 
             // Everyone is told the new seat, including the gamer who joined. gamer.Tag holds the
-            // seat index on every machine.
-            HostRegisterMessage hrm = new HostRegisterMessage(gamer.Id, Guid.Empty, (int)gamer.Tag, "Player");
-            SessionManager.BroadcastMessage(hrm);
+            // seat index on every machine. A gamer for whom no seat was free gets none.
+            if (gamer.Tag != null)
+            {
+                HostRegisterMessage hrm = new HostRegisterMessage(gamer.Id, Guid.Empty, (int)gamer.Tag, "Player");
+                SessionManager.BroadcastMessage(hrm);
+            }
         }
 
         protected void GamerLeft(object sender, GamerLeftEventArgs e)
@@ -375,6 +378,9 @@ namespace Prideza.UI
             // keeps the session and shows the lobby again.
             if (e.EarlyExit)
             {
+                // The lobby is left, so no handler stays on the session or on SessionManager.
+                DetachSessionEvents();
+
                 //Destroy the session
                 SessionManager.EndSession();
 

@@ -1117,7 +1117,7 @@ namespace Prideza.UI {
                 float paircard = pc.Rotation % (MathHelper.TwoPi);
 
                 // Turns the card to the winner's seat angle as it slides over.
-                float rot = paircard - originMap[dest];
+                float rot = originMap[dest] - paircard;
 
                 Effect toBase = new BasicEffect(pc, 500, disp, 0.5f, rot);
                 toBase.EffectFinished += new EventHandler<EffectFinishedEventArgs>(EffectFinished);

@@ -54,7 +54,7 @@ namespace Prideza.UI
         }
 
         /// <summary>
-        /// After a skip the splash finishes again when its last fade ends, so this acts once.
+        /// Runs once, when the splash has shown or skipped its last screen.
         /// </summary>
         private void SplashFinished(object sender, EventArgs e)
         {

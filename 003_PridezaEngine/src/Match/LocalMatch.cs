@@ -230,6 +230,9 @@ namespace Prideza.Engine.Match
         {
             foreach (NetworkGamer g in session.AllGamers)
             {
+                // A gamer for whom the lobby had no seat free takes no part in the match.
+                if (g.Tag == null)
+                    continue;
                 int seat = (int)g.Tag;
                 // Seats are joined in a ring through Left, going (seat+1)%4. Since gamers may
                 // arrive in any order, each new seat also links the seat before it if that seat
@@ -277,6 +280,8 @@ namespace Prideza.Engine.Match
 
         protected void GamerLeft(object sender, GamerLeftEventArgs e)
         {
+            if (e.Gamer.Tag == null)
+                return;
             int seat = (int)e.Gamer.Tag;
             if (_player[seat] is RemotePlayer)
             {
@@ -338,6 +343,8 @@ namespace Prideza.Engine.Match
             {
                 foreach (NetworkGamer g in SessionManager.Session.AllGamers)
                 {
+                    if (g.Tag == null)
+                        continue;
                     int seat = (int)g.Tag;
                     HostRegisterMessage hostRegisterMessage = new HostRegisterMessage(g.Id, _player[seat].Id, seat, g.Gamertag);
                     DispatchMessage(hostRegisterMessage);

@@ -36,9 +36,10 @@ namespace Prideza.Engine.Match
             _currentPoints = new int[2];
             _totalPoints = new int[2];
             foreach (var g in session.AllGamers) {
-                // Seat comes from the gamer Tag, so every gamer must carry an int tag of 0 to 3
-                // before this runs. Adding 3 mod 4 is the previous seat without a negative result,
-                // e.g. seat 0 gives right = 3.
+                // Seat comes from the gamer Tag, an int of 0 to 3; a gamer for whom the lobby had
+                // no seat free has none and takes no part. Adding 3 mod 4 is the previous seat
+                // without a negative result, e.g. seat 0 gives right = 3.
+                if (g.Tag == null) continue;
                 int i = (int)g.Tag,
                     left = (i + 1) % 4,
                     right = (i + 3) % 4;

@@ -569,16 +569,15 @@ namespace Prideza.Engine.Player
                 {
                     int theCard = card % 13;
                     // A card of rank 0 in the chosen trump group scores as rank 12 or 11 when the
-                    // group also holds card number 12 or 11. The check tests card numbers, not
-                    // ranks, so it only matches suit 0.
+                    // group also holds that suit's card of rank 12 or 11.
                     if (card % 13 == 0)
                     {
                         // Check if there is a offsuit A, if the highest card is a '1' card
-                        if (thisSuit.Contains(12))
+                        if (thisSuit.Contains(i * 13 + 12))
                         {
                             theCard = 12;
                         }
-                        else if (thisSuit.Contains(11))
+                        else if (thisSuit.Contains(i * 13 + 11))
                         {
                             theCard = 11;
                         }

@@ -341,11 +341,12 @@ namespace Prideza.Engine.Player
         {
             // A card is sent only if it is in the hand, the request named this player, and it is
             // either trump for the called suit or off-suit cards are allowed. If any check fails,
-            // the selection is dropped and no message is sent.
+            // the selection is dropped and no message is sent. One card is sent per request.
             if (Hand.Contains(e.Card) && 
                 (offAllowed || LocalMatch.isTrump(e.Card,_suit)) &&
                 this.currentTarget == this.Id)
             {
+                this.currentTarget = Guid.Empty;
                 // The card is kept as this seat's current play. It is not taken out of Hand here.
                 _currentPlay = new List<int>(new int[] { e.Card});
                 var cardMsg = new PlayerCardMessage(this.Id, e.Card);

@@ -74,16 +74,17 @@ namespace Prideza.Engine.Player
         public void SendMessage(Message outgoingMessage)
         {
             NetworkGamer targetGamer = null;
-            if (_playerProfile.NetworkProfile is NetworkGamer)
+            if (_playerProfile != null && _playerProfile.NetworkProfile is NetworkGamer)
                 targetGamer = _playerProfile.NetworkProfile as NetworkGamer;
             else
             {
-                // Without a NetworkGamer reference, the gamer is found by matching gamertag among
+                // Without a NetworkGamer reference (or, for a player made from a name, without a
+                // profile), the gamer is found by matching the seat's name with a gamertag among
                 // the session's remote gamers; if none matches, the message goes the fallback
                 // route.
                 foreach (var theirGamer in SessionManager.Session.RemoteGamers)
                 {
-                    if (theirGamer.Gamertag == _playerProfile.NetworkProfile.Gamertag)
+                    if (theirGamer.Gamertag == Name)
                     {
                         targetGamer = theirGamer;
                         break;

@@ -15,7 +15,7 @@ namespace Prideza.UI.Animation
 		/// Scale is a single uniform factor; zero or negative leaves the scale change at zero, so
 		/// size is left unchanged.
 		/// </summary>
-		public BasicEffect(IAnimable target, int speed, Vector2 moveBy, float scaleBy, float rotateBy): this(target, speed, moveBy, Vector2.Zero, rotateBy)
+		public BasicEffect(IAnimable target, int speed, Vector2 moveBy, float scaleBy, float rotateBy): this(target, speed, moveBy, Vector2.One, rotateBy)
 		{
 			if (scaleBy > 0)
 			{

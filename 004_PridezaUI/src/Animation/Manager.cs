@@ -47,7 +47,7 @@ namespace Prideza.UI.Animation
 			_effects = _effects.Where (e => e.State != AnimationState.Canceled).ToList();
 
 			// Update all effects
-			_effects.ForEach(e => e.StepAnimation(gameTime.ElapsedGameTime.Milliseconds));
+			_effects.ForEach(e => e.StepAnimation((int)gameTime.ElapsedGameTime.TotalMilliseconds));
 
 			// Remove finished effects
 			_effects = _effects.Where (e => e.State != AnimationState.Finished).ToList();

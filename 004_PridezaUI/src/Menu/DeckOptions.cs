@@ -279,7 +279,7 @@ namespace Prideza.UI.Menu
                 _activeOption += 5;
                 CommonSounds.Play("Click");
             }
-            else if (_activeOption % 5 >= _backs.Count % 5)
+            else if (_backs.Count % 5 != 0 && _activeOption % 5 >= _backs.Count % 5)
             {
                 _activeOption = _backs.Count - 1;
                 CommonSounds.Play("Click");
@@ -322,6 +322,7 @@ namespace Prideza.UI.Menu
         {
             // Unsubscribes first so later input no longer reaches this closed dialog.
             DetachFromControl();
+            _spriteBatch.Dispose();
             if (DialogClosed != null)
             {
                 DialogClosed(this, EventArgs.Empty);

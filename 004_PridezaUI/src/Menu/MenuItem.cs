@@ -53,14 +53,15 @@ namespace Prideza.UI.Menu {
 			int numLines = 2;
 			string adjustedLabel = label;
 			// Each pass breaks the caption into one more line and remeasures, until the scaled
-			// width is within 80% of the draw width.
-			while (_labelMetrics.X * scale > drawSize.X * 0.8f) {
+			// width is within 80% of the draw width or there are as many lines as words.
+			while (_labelMetrics.X * scale > drawSize.X * 0.8f && numLines <= label.Split(' ').Length) {
 				adjustedLabel = label;
 				int skipDistance = adjustedLabel.Length / numLines;
 				int pos = 0;
-				for (int i = 0; i < numLines; i++) {
+				for (int i = 1; i < numLines; i++) {
 					pos += skipDistance;
-					while(adjustedLabel[pos] != ' ') pos--;
+					while(pos > 0 && adjustedLabel[pos] != ' ') pos--;
+					if (adjustedLabel[pos] != ' ') break;
 					adjustedLabel = adjustedLabel.Remove(pos, 1);
 					adjustedLabel = adjustedLabel.Insert(pos, "\n");
 				}

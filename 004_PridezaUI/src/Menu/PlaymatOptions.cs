@@ -324,7 +324,7 @@ namespace Prideza.UI.Menu
                 _activeOption += 4;
                 CommonSounds.Play( "Click" );
             }
-            else if ( _activeOption % 4 >= _allMats.Count % 4 )
+            else if ( _allMats.Count % 4 != 0 && _activeOption % 4 >= _allMats.Count % 4 )
             {
                 _activeOption = _allMats.Count - 1;
                 CommonSounds.Play( "Click" );
@@ -348,6 +348,7 @@ namespace Prideza.UI.Menu
         protected void ExitDialog()
         {
             DetachFromControl();
+            _spriteBatch.Dispose();
             if ( DialogClosed != null ) { DialogClosed( this, EventArgs.Empty ); }
         }
 

@@ -56,6 +56,7 @@ namespace Prideza.UI.Menu
             // twice. Equal delegates for the same method are removed.
             controller.CancelPressed -= new EventHandler(control_CancelPressed);
             controller.CancelPressed += new EventHandler(control_CancelPressed);
+            controller.XPressed -= new EventHandler(test);
             controller.XPressed += new EventHandler(test);
         }
 

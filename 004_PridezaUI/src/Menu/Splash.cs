@@ -97,7 +97,9 @@ namespace Prideza.UI.Menu
 
         protected void FinishFadeOut( object sender, EffectFinishedEventArgs e )
         {
-            AdvanceBump();
+            // A fade of a screen that was skipped, or of the last screen once the splash has
+            // finished, advances nothing.
+            if ( _bumpReady && e.EffectTarget == _bump ) { AdvanceBump(); }
         }
 
         protected void SkipBump( object sender, EventArgs e )

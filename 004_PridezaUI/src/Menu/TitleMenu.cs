@@ -329,7 +329,9 @@ namespace Prideza.UI.Menu
 
             _started = true;
 
-            // Let's get us in Gametime
+            // Let's get us in Gametime. The handler is removed first, so repeated presses leave
+            // exactly one subscription.
+            Profile.ProfileCreated -= ProfileCreated;
             Profile.ProfileCreated += ProfileCreated;
             Profile.SignIn();
         }

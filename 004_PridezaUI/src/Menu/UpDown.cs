@@ -35,7 +35,11 @@ namespace Prideza.UI.Menu
         public Vector2 Location
         {
             get { return _location; }
-            set { _location = value; }
+            set
+            {
+                _location = value;
+                AdjustButtons();
+            }
         }
 
         public float Scale
@@ -58,8 +62,7 @@ namespace Prideza.UI.Menu
             set
             {
                 _size = value;
-                // AdjustButtons reads Location, so set Location before Size or Scale, or the
-                // buttons stay at the old position.
+                // Location, Size and Scale each place the buttons again.
                 AdjustButtons();
             }
         }

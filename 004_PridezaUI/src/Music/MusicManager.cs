@@ -68,8 +68,8 @@ namespace Prideza.UI.Music
         {
             int nextIndex = _rng.Next(_songList.Count);
             // Retries until the name differs from the current song. With only one distinct name in
-            // the list, this loop never ends.
-            while (_songList[nextIndex].Equals(_currentSong.Name))
+            // the list, that song is taken again.
+            while (_songList[nextIndex].Equals(_currentSong.Name) && _songList.Any(name => !name.Equals(_currentSong.Name)))
             {
                 nextIndex = _rng.Next(_songList.Count);
             }
@@ -82,9 +82,9 @@ namespace Prideza.UI.Music
             {
                 // Seconds left in the current track.
                 double remainingTime = _currentSong.Duration.TotalSeconds - MediaPlayer.PlayPosition.TotalSeconds;
-                // When less than a second is left, the preloaded song starts and the worker begins
-                // loading the one after it.
-                if (remainingTime < 1.0)
+                // When less than a second is left, or the track has already ended, the preloaded
+                // song starts and the worker begins loading the one after it.
+                if (remainingTime < 1.0 || (MediaPlayer.State == MediaState.Stopped && _nextSong != null))
                 {
                     MediaPlayer.Play(_nextSong);
                     _currentSong = _nextSong;
