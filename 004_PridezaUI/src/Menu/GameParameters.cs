@@ -75,8 +75,9 @@ namespace Prideza.UI.Menu
 
         public override void Initialize()
         {
-            // On 4:3 or narrower viewports the layout is squeezed to a 4:3 column and centred. For
-            // example, a 1280x720 render gives width 960 and barOffset 160.
+            // On 4:3 or narrower viewports the layout is squeezed to a 4:3 column and centred, the
+            // part of the render that such a viewport shows. For example, the 1920x1080 render
+            // gives width 1440 and barOffset 240.
             width = CommonGraphics.Render.Width;
             int barOffset = 0;
 
