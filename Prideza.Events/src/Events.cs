@@ -358,7 +358,7 @@ namespace Prideza.Events
         /// <summary>
         /// Lowest bid accepted when CanBid is true.
         /// </summary>
-        public Int32 Minium
+        public Int32 Minimum
         {
             get { return _minimum; }
         }

@@ -107,8 +107,8 @@ namespace Prideza.UI {
             CardBackground.SetState(Game, false);
 
             int boardHeight = CommonGraphics.Render.Height * 4 / 3;
-            int boardWidth = CommonGraphics.Render.Width / 2;
-            int boardLeft = boardWidth - boardHeight / 2;
+            int boardCenter = CommonGraphics.Render.Width / 2;
+            int boardLeft = boardCenter - boardHeight / 2;
 
             _cardArea.Add(PlayerPosition.Self,
                 new Rectangle(boardLeft + boardHeight * 3 / 10,
@@ -884,7 +884,7 @@ namespace Prideza.UI {
             // This test always holds, because the line above has just set the same value.
             if (_dialog.CurrentBidder == e.Target) {
                 _dialog.AceDeuce = _matchData.AceDeuce(e.Target);
-                _dialog.Minimum = e.Minium;
+                _dialog.Minimum = e.Minimum;
                 _dialog.CanPass = e.CanPass;
             }
 
@@ -1114,10 +1114,10 @@ namespace Prideza.UI {
 
                 int rots = ((int)(pc.Rotation * 2f / MathHelper.PiOver2) % 2);
 
-                float paircard = pc.Rotation % (MathHelper.TwoPi);
+                float cardRotation = pc.Rotation % (MathHelper.TwoPi);
 
                 // Turns the card to the winner's seat angle as it slides over.
-                float rot = originMap[dest] - paircard;
+                float rot = originMap[dest] - cardRotation;
 
                 Effect toBase = new BasicEffect(pc, 500, disp, 0.5f, rot);
                 toBase.EffectFinished += new EventHandler<EffectFinishedEventArgs>(EffectFinished);

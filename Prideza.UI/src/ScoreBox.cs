@@ -227,8 +227,8 @@ namespace Prideza.UI
                 // Above half remaining the colour stays fixed; below that it shifts toward green.
                 // E.g. 3 of 8 left gives 0.375, lerppct 0.75, colour (0.75, 0.625, 0.375).
                 float lerppct = scorepct > 0.5f ? 1.0f : scorepct * 2;
-                float red = 1.0f - lerppct / 2;
-                float green = lerppct / 2;
+                float green = 1.0f - lerppct / 2;
+                float blue = lerppct / 2;
 
                 // Four black copies offset one pixel diagonally around the coloured text at (15,
                 // 57) form its outline.
@@ -237,7 +237,7 @@ namespace Prideza.UI
                 _spriteBatch.DrawString(CommonGraphics.GameFont, bidstr, new Vector2(box.X + 14, box.Y + 58 + line.Y), Color.Black, 0, Vector2.Zero, 1.75f, SpriteEffects.None, 0);
                 _spriteBatch.DrawString(CommonGraphics.GameFont, bidstr, new Vector2(box.X + 14, box.Y + 56 + line.Y), Color.Black, 0, Vector2.Zero, 1.75f, SpriteEffects.None, 0);
 
-                _spriteBatch.DrawString(CommonGraphics.GameFont, bidstr, new Vector2(box.X + 15, box.Y + 57 + line.Y), new Color(lerppct, red, green, 1), 0, Vector2.Zero, 1.75f, SpriteEffects.None, 0);
+                _spriteBatch.DrawString(CommonGraphics.GameFont, bidstr, new Vector2(box.X + 15, box.Y + 57 + line.Y), new Color(lerppct, green, blue, 1), 0, Vector2.Zero, 1.75f, SpriteEffects.None, 0);
 
                 if (_suitButton != null) 
                     _suitButton.Draw(_spriteBatch); 

@@ -606,14 +606,14 @@ namespace Prideza.Engine.Match
                 // same seat is asked to play again.
                 if (_allowOff || isTrump(cardMessage.Card, _trump))
                 {
-                    int card = _currentTarget.Hand.IndexOf(cardMessage.Card);
+                    int cardIndex = _currentTarget.Hand.IndexOf(cardMessage.Card);
                     _currentTarget.CurrentPlay = new List<int>() { cardMessage.Card };
                     // CurrentPlay is set before the hand is checked, so a card the seat does not
                     // hold is still recorded for the trick but is not removed from the hand or
                     // broadcast.
-                    if (0 <= card && card < _currentTarget.Hand.Count)
+                    if (0 <= cardIndex && cardIndex < _currentTarget.Hand.Count)
                     {
-                        _currentTarget.Hand.RemoveAt(card);
+                        _currentTarget.Hand.RemoveAt(cardIndex);
                         HostPlayCardMessage hostPlayMessage = new HostPlayCardMessage(_currentTarget.Id, cardMessage.Card);
                         DispatchMessage(hostPlayMessage);
                     }

@@ -235,10 +235,10 @@ namespace Prideza.Engine.Match
             if(_player[right] != null) _player[right].Left = _player[register.Seat];
         }
 
-        protected void SetBidOrder(HostDeckMessage bidRequest)
+        protected void SetBidOrder(HostDeckMessage deckMessage)
         {
-            _dealer = bidRequest.Id;
-            _deck = bidRequest.Deck;
+            _dealer = deckMessage.Id;
+            _deck = deckMessage.Deck;
         }
 
         protected void DistributeCards(HostDealMessage dealMessage)

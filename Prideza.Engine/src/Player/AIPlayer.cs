@@ -614,11 +614,11 @@ namespace Prideza.Engine.Player
             {
                 // The count of cards already in this round sets the agent's seat in the trick: 0
                 // leads, 3 plays last. A count of 4 or more falls to default and sends 52.
-                int cp = _playedThisRound.Count;
+                int cardsPlayed = _playedThisRound.Count;
                 // 52 is used throughout as "no card chosen". It lies outside 0..51, the range the
                 // % 13 and * 13 arithmetic assumes.
                 int bestCard = 52;
-                switch (cp)
+                switch (cardsPlayed)
                 {
                     case 0: // Lead
                         bestCard = ProcessLead(playMessage.CanOff);

@@ -40,14 +40,14 @@ namespace Prideza.UI.Menu
         {
             // Width a 4:3 area of the same height would have, used to keep the container 4:3 on
             // narrower screens.
-            int oneSkew = CommonGraphics.Render.Height * 4 / 3;
+            int containerWidth = CommonGraphics.Render.Height * 4 / 3;
             // On displays wider than 4:3 the container takes 80% of the render width; otherwise it
             // is centred within the 4:3 width.
             _containerDimensions = Game.GraphicsDevice.Viewport.AspectRatio > 1.3333334f ?
                 new Rectangle(CommonGraphics.Render.Width / 10, CommonGraphics.Render.Height / 7,
                 CommonGraphics.Render.Width * 4 / 5, CommonGraphics.Render.Height * 4 / 5) :
-                new Rectangle(CommonGraphics.Render.Width / 2 - oneSkew * 2 / 5, CommonGraphics.Render.Height / 7,
-                oneSkew * 4 / 5, CommonGraphics.Render.Height * 4 / 5);
+                new Rectangle(CommonGraphics.Render.Width / 2 - containerWidth * 2 / 5, CommonGraphics.Render.Height / 7,
+                containerWidth * 4 / 5, CommonGraphics.Render.Height * 4 / 5);
             // Cards are a tenth of the container width and 1.5 times as tall as wide.
             _cardDimensions = new Vector2(_containerDimensions.Width / 10, _containerDimensions.Width * 3 / 20);
             // The whole card sheet is read back to the CPU once, only to probe which back slots

@@ -56,11 +56,11 @@ namespace Prideza.UI.Menu
             // twice. Equal delegates for the same method are removed.
             controller.CancelPressed -= new EventHandler(control_CancelPressed);
             controller.CancelPressed += new EventHandler(control_CancelPressed);
-            controller.XPressed -= new EventHandler(test);
-            controller.XPressed += new EventHandler(test);
+            controller.XPressed -= new EventHandler(control_XPressed);
+            controller.XPressed += new EventHandler(control_XPressed);
         }
 
-        protected void test(object sender, EventArgs e)
+        protected void control_XPressed(object sender, EventArgs e)
         {
             // The X button only flips the flag, and the flag is read when the next mode is picked.
             fullScreen = !fullScreen;
@@ -70,7 +70,7 @@ namespace Prideza.UI.Menu
             base.DetachFromControl();
             Input.IControl controller = (Input.IControl)Game.Services.GetService(typeof(Input.IControl));
             controller.CancelPressed -= new EventHandler(control_CancelPressed);
-            controller.XPressed -= new EventHandler(test);
+            controller.XPressed -= new EventHandler(control_XPressed);
         }
         protected void control_CancelPressed(object sender, EventArgs e)
         {
