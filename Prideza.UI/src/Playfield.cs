@@ -575,7 +575,7 @@ namespace Prideza.UI {
 
                 _spriteBatch.Draw(CommonGraphics.ScoreBox,
                     box,
-                    new Color((int)Color.LightBlue.R, (int)Color.LightBlue.G, (int)Color.LightBlue.B, (int)220));
+                    new Color((int)Color.LightBlue.R, (int)Color.LightBlue.G, (int)Color.LightBlue.B, 220));
 
                 _spriteBatch.DrawString(CommonGraphics.TitleFont, label,
                     new Vector2(box.X + box.Width / 2, box.Y + box.Height / 2),
@@ -597,7 +597,7 @@ namespace Prideza.UI {
 
                 _spriteBatch.Draw(CommonGraphics.ScoreBox,
                     box,
-                    new Color((int)Color.LightPink.R, (int)Color.LightPink.G, (int)Color.LightPink.B, (int)220));
+                    new Color((int)Color.LightPink.R, (int)Color.LightPink.G, (int)Color.LightPink.B, 220));
 
                 _spriteBatch.DrawString(CommonGraphics.TitleFont, label,
                     new Vector2(box.X + ((int)(size.Y * 0.25f)), box.Y + (int)size.X * 0.25f),
@@ -618,7 +618,7 @@ namespace Prideza.UI {
 
                 _spriteBatch.Draw(CommonGraphics.ScoreBox,
                     box,
-                    new Color((int)Color.LightBlue.R, (int)Color.LightBlue.G, (int)Color.LightBlue.B, (int)220));
+                    new Color((int)Color.LightBlue.R, (int)Color.LightBlue.G, (int)Color.LightBlue.B, 220));
 
                 _spriteBatch.DrawString(CommonGraphics.TitleFont, label,
                     new Vector2(box.X + (int)(size.X * 0.25f), box.Y + (int)(size.Y * 0.25f)),
@@ -639,7 +639,7 @@ namespace Prideza.UI {
 
                 _spriteBatch.Draw(CommonGraphics.ScoreBox,
                     box,
-                    new Color((int)Color.LightPink.R, (int)Color.LightPink.G, (int)Color.LightPink.B, (int)220));
+                    new Color((int)Color.LightPink.R, (int)Color.LightPink.G, (int)Color.LightPink.B, 220));
 
                 _spriteBatch.DrawString(CommonGraphics.TitleFont, label,
                     new Vector2(box.X + (int)(size.Y * 0.25f), box.Y + (int)(size.X * 0.25f)),

@@ -123,11 +123,11 @@ namespace Prideza.UI
                                                        (int)CommonGraphics.ButtonMetrics.X, (int)CommonGraphics.ButtonMetrics.Y);
 
                     _suitButton = new Element(CommonGraphics.ButtonSheet, suit_src);
-                    _suitButton.Location = new Vector2(((Texture2D)CommonGraphics.Render).Bounds.Center.X, ((Texture2D)CommonGraphics.Render).Bounds.Center.Y);
-                    _suitButton.Scale = (float)((Texture2D)CommonGraphics.Render).Width * 3.0f / (suit_src.Width * 16f);
+                    _suitButton.Location = new Vector2(CommonGraphics.Render.Bounds.Center.X, CommonGraphics.Render.Bounds.Center.Y);
+                    _suitButton.Scale = (float)CommonGraphics.Render.Width * 3.0f / (suit_src.Width * 16f);
                     _suitButton.Tint = Color.White;
 
-                    float movescale = ((Texture2D)CommonGraphics.Render).Width / (28.8f * suit_src.Width);
+                    float movescale = CommonGraphics.Render.Width / (28.8f * suit_src.Width);
 
                     // Set YourBid before Suit, because the icon's destination box is taken from
                     // _yourBid at this moment.
@@ -159,19 +159,19 @@ namespace Prideza.UI
         {
             // Boxes are laid out in proportion to the render target height, in a band 4/3 of that
             // height wide and centred horizontally.
-            int boxheight = ((Texture2D)CommonGraphics.Render).Height * 4 / 3;
-            int center = ((Texture2D)CommonGraphics.Render).Width / 2;
+            int boxheight = CommonGraphics.Render.Height * 4 / 3;
+            int center = CommonGraphics.Render.Width / 2;
             int left = center - boxheight / 2;
 
             _leftBox.X = left + boxheight * 10 / 100;
-            _leftBox.Y = ((Texture2D)CommonGraphics.Render).Height * 81 / 100;
+            _leftBox.Y = CommonGraphics.Render.Height * 81 / 100;
             _leftBox.Width = boxheight * 20 / 100;
-            _leftBox.Height = ((Texture2D)CommonGraphics.Render).Height * 20 / 100;
+            _leftBox.Height = CommonGraphics.Render.Height * 20 / 100;
 
             _rightBox.X = left + boxheight * 74 / 100;
-            _rightBox.Y = ((Texture2D)CommonGraphics.Render).Height * 81 / 100;
+            _rightBox.Y = CommonGraphics.Render.Height * 81 / 100;
             _rightBox.Width = boxheight * 20 / 100;
-            _rightBox.Height = ((Texture2D)CommonGraphics.Render).Height * 20 / 100;
+            _rightBox.Height = CommonGraphics.Render.Height * 20 / 100;
 
             // Draws after components with a lower DrawOrder, so the panel sits over the table.
             DrawOrder = 1;

@@ -40,7 +40,7 @@ namespace Prideza.UI.Menu
             _titleImage = null;
             _titlePop = new TextPop(title);
             _titlePop.Tint = Color.Black;
-            _titlePop.Location = new Vector2(((Texture2D)CommonGraphics.Render).Width / 2, 75);
+            _titlePop.Location = new Vector2(CommonGraphics.Render.Width / 2, 75);
             _titlePop.Scale = 1.5f;
         }
 
@@ -50,10 +50,10 @@ namespace Prideza.UI.Menu
             _titlePop = null;
             _titleImage = new Element(title);
             _titleImage.Tint = Color.White;
-            _titleImage.Scale = ((Texture2D)CommonGraphics.Render).Width / (3f * title.Width);
+            _titleImage.Scale = CommonGraphics.Render.Width / (3f * title.Width);
             // The title takes a third of the screen width and is centered horizontally, with its
             // top 1/20 of the height down.
-            _titleImage.Location = new Vector2(((Texture2D)CommonGraphics.Render).Width / 2, ((Texture2D)CommonGraphics.Render).Height / 20 + (title.Height * _titleImage.Scale / 2));
+            _titleImage.Location = new Vector2(CommonGraphics.Render.Width / 2, CommonGraphics.Render.Height / 20 + (title.Height * _titleImage.Scale / 2));
         }
 
         public override void Initialize()
@@ -87,7 +87,7 @@ namespace Prideza.UI.Menu
             // one below that marks that more items follow.
             for (int i = _startingItem; i < _items.Count; i++)
             {
-                if (_items[i].Location.Y < ((Texture2D)CommonGraphics.Render).Height / 2 + ((Texture2D)CommonGraphics.Render).Height / 3)
+                if (_items[i].Location.Y < CommonGraphics.Render.Height / 2 + CommonGraphics.Render.Height / 3)
                 {
                     _items[i].Draw(_spriteBatch);
                     lastItem = i;
@@ -172,7 +172,7 @@ namespace Prideza.UI.Menu
                 CommonSounds.Play("NotAllowed");
             }
             // Scrolls one row when the new active item has reached the cut-off used by Draw.
-            if (_items[_activeIndex].Location.Y >= CommonGraphics.Render.Height / 2 + ((Texture2D)CommonGraphics.Render).Height / 3)
+            if (_items[_activeIndex].Location.Y >= CommonGraphics.Render.Height / 2 + CommonGraphics.Render.Height / 3)
             {
                 _startingItem++;
                 RepositionItems();
@@ -188,7 +188,7 @@ namespace Prideza.UI.Menu
             for (int i = 0; i < _items.Count; i++)
             {
                 int Offset = (i - _startingItem) * _items[i].Texture.Height;
-                _items[i].Location = new Vector2(((Texture2D)CommonGraphics.Render).Width / 2, Column + Offset);
+                _items[i].Location = new Vector2(CommonGraphics.Render.Width / 2, Column + Offset);
             }
         }
 
@@ -221,7 +221,7 @@ namespace Prideza.UI.Menu
             //Info: We want to make a menu that is 1/3 of the screen
             //Info: The font height is appropriate for the assigned text height
             //Info: Width, height
-            MenuItem item = new MenuItem(Game.GraphicsDevice, label, Color.Black, Color.SteelBlue, new Vector2(((Texture2D)CommonGraphics.Render).Width / 2, yPoint), new Vector2(((Texture2D)CommonGraphics.Render).Width / 3, _itemHeight > 0 ? _itemHeight : stringSize.Y), execute);
+            MenuItem item = new MenuItem(Game.GraphicsDevice, label, Color.Black, Color.SteelBlue, new Vector2(CommonGraphics.Render.Width / 2, yPoint), new Vector2(CommonGraphics.Render.Width / 3, _itemHeight > 0 ? _itemHeight : stringSize.Y), execute);
             // Only the first item starts active, which matches the initial _activeIndex of 0.
             item.Active = _items.Count == 0;
             _items.Add(item);

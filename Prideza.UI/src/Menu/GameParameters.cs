@@ -221,7 +221,7 @@ namespace Prideza.UI.Menu
         {
             _spriteBatch.Begin();
             // Translucent black backing panel spanning from the first divider to the last.
-            _spriteBatch.Draw(_divider, new Vector2(CommonGraphics.Render.Width / 2, _locations.First().Y), null, new Color(0,0,0, 200), 0f, new Vector2(10f, 0f), new Vector2((float)(width / 25), (float)_locations.Last().Y - (float)_locations.First().Y), SpriteEffects.None, 0f); 
+            _spriteBatch.Draw(_divider, new Vector2(CommonGraphics.Render.Width / 2, _locations.First().Y), null, new Color(0,0,0, 200), 0f, new Vector2(10f, 0f), new Vector2((float)(width / 25), _locations.Last().Y - _locations.First().Y), SpriteEffects.None, 0f); 
             _title.Draw(_spriteBatch);
 
             _spriteBatch.Draw(_divider, _locations[0], null, Color.Blue, 0f, new Vector2(10f, .5f), new Vector2((float)(width / 25), (float)5), SpriteEffects.None, 0f);

@@ -22,7 +22,7 @@ namespace Prideza.UI.Menu
         {
             // Fixed item height of 3% of the render height, which must be set before the AddItem
             // calls below.
-            _itemHeight = ((Texture2D)CommonGraphics.Render).Height * 3 / 100;
+            _itemHeight = CommonGraphics.Render.Height * 3 / 100;
 
             //No changing things while trialing.
             if (!Guide.IsTrialMode)

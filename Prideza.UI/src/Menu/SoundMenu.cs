@@ -48,7 +48,7 @@ namespace Prideza.UI.Menu
             _title = new Element(Game.Content.Load<Texture2D>("Headers\\Options"));
             _title.Tint = Color.White;
             _title.Scale = ((float)CommonGraphics.Render.Width / (3 * _title.Texture.Width));
-            _title.Location = new Vector2(CommonGraphics.Render.Width / 2, (CommonGraphics.Render.Height / 20) + (_title.Texture.Height * (float)(_title.Scale) / 2));
+            _title.Location = new Vector2(CommonGraphics.Render.Width / 2, (CommonGraphics.Render.Height / 20) + (_title.Texture.Height * _title.Scale / 2));
 
             _batch = new SpriteBatch(Game.GraphicsDevice);
 
