@@ -104,8 +104,7 @@ namespace Prideza.UI
             }
             else if (state)
             {
-                CardBackground bg = new CardBackground(game);
-                game.Components.Add(bg);
+                game.Components.Add(new CardBackground(game));
             }
         }
     }

@@ -318,8 +318,6 @@ namespace Prideza.UI {
 
                         int totalWidth = boundry.Width * COMMON_ANGLE_WIDTH + boundry.Height * COMMON_ANGLE_HEIGHT;
 
-                        float handScale = (float)(span * 5) / (float)CommonGraphics.CardSheet.Height;
-
                         //determine gaps
                         int div = 0;
                         int num = _cards[pos].Count + 1;
@@ -528,7 +526,6 @@ namespace Prideza.UI {
             }
             
             //Player names
-            int boardHeight = CommonGraphics.Render.Height * 4 / 3;
             DrawNames();
 
             //trumps played
@@ -1111,8 +1108,6 @@ namespace Prideza.UI {
                 Rectangle boundry = _cardArea[dest];
 
                 Vector2 disp = new Vector2(boundry.Center.X - pc.Location.X, _cardArea[dest].Center.Y - pc.Location.Y);
-
-                int rots = ((int)(pc.Rotation * 2f / MathHelper.PiOver2) % 2);
 
                 float cardRotation = pc.Rotation % (MathHelper.TwoPi);
 

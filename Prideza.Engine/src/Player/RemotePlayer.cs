@@ -133,7 +133,6 @@ namespace Prideza.Engine.Player
             Id = Guid.NewGuid();
             _playerProfile = profile;
             Name = _playerProfile.ScreenName;
-            _playerProfile = profile;
         }
 
         /// <summary>

@@ -44,9 +44,8 @@ namespace Prideza.UI.Animation
 
 			// Values are recomputed from the starting state each step rather than accumulated, so
 			// rounding does not drift.
-			Vector2 newLoc = new Vector2 (_originalCoord.X + _moveBy.X * _elapsed / _speed,
+			_target.Location = new Vector2 (_originalCoord.X + _moveBy.X * _elapsed / _speed,
 				_originalCoord.Y + _moveBy.Y * _elapsed / _speed);
-			_target.Location = newLoc;
 
 			_target.Size = new Vector2 (_originalScale.X * (1 + _scaleBy.X * _elapsed / _speed),
 				_originalScale.Y * (1 + _scaleBy.Y * _elapsed / _speed));

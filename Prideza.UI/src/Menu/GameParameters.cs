@@ -137,7 +137,7 @@ namespace Prideza.UI.Menu
             _subTitleSeat = new TextPop("Seats", Color.White);
             _subTitleSeat.Scale = 0.5f;
             size = CommonGraphics.TitleFont.MeasureString(_subTitleSeat.Text);
-            _subTitleSeat.Location = new Vector2(width / 10 + size.X * 0.25f + 10 + barOffset, _locations[1].Y + size.Y * 0.25f); ;
+            _subTitleSeat.Location = new Vector2(width / 10 + size.X * 0.25f + 10 + barOffset, _locations[1].Y + size.Y * 0.25f);
 
             start = new Vector2(width * 0.15f + barOffset, _subTitleSeat.Location.Y + size.Y * 0.25f + 10);
 
@@ -260,7 +260,7 @@ namespace Prideza.UI.Menu
             control.UpPressed -= new EventHandler(control_UpPressed);
             control.UpPressed += new EventHandler(control_UpPressed);
 
-            control.DownPressed -= new EventHandler(control_DownPressed); ;
+            control.DownPressed -= new EventHandler(control_DownPressed);
             control.DownPressed += new EventHandler(control_DownPressed);
 
             control.LeftPressed -= new EventHandler(control_LeftPressed);

@@ -35,7 +35,6 @@ namespace Prideza.UI.Menu
         public override void Initialize()
         {
             _pressStart = new TextPop("Press Start", Color.White);
-            Vector2 textSize = CommonGraphics.TitleFont.MeasureString(_pressStart.Text);
             _pressStart.Location = new Vector2(CommonGraphics.Render.Width / 2,
                 CommonGraphics.Render.Height / 2);
             _pressStart.Scale = 0.5f;
