@@ -259,7 +259,7 @@ namespace Prideza.Input
         }
 
         /// <summary>
-        /// Controllers the selected.
+        /// Marks that a controller has been selected.
         /// </summary>
         /// <param name="sender">Sender.</param>
         /// <param name="e">Event information.</param>

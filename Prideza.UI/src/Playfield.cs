@@ -878,7 +878,8 @@ namespace Prideza.UI {
 
             _dialog.CurrentBidder = e.Target;
 
-            // This test always holds, because the line above has just set the same value.
+            // The test fails when e.Target comes earlier in bid order than the stored bidder,
+            // whom the setter then keeps.
             if (_dialog.CurrentBidder == e.Target) {
                 _dialog.AceDeuce = _matchData.AceDeuce(e.Target);
                 _dialog.Minimum = e.Minimum;

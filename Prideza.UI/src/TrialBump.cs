@@ -29,8 +29,8 @@ namespace Prideza.UI
             // Centered on the render target. The Location appears to be the image's center, the
             // same as the other elements here.
             _wholeScreen.Location = new Vector2(CommonGraphics.Render.Width / 2, CommonGraphics.Render.Height / 2);
-            // Integer division: a 720-high render and a 480-high texture give a scale of 1, not
-            // 1.5, so the image is only ever scaled by whole numbers.
+            // Integer division: a 1080-high render and a 480-high texture give a scale of 2, not
+            // 2.25, so the image is only ever scaled by whole numbers.
             _wholeScreen.Scale = CommonGraphics.Render.Height / _wholeScreen.Texture.Height;
             _wholeScreen.Tint = Color.White;
             _spriteBatch = new SpriteBatch(Game.GraphicsDevice);

@@ -39,7 +39,7 @@ namespace Prideza.UI.Menu
                 CommonGraphics.Render.Height / 2);
             _pressStart.Scale = 0.5f;
 
-            // Each menu row is 3% of the render height, e.g. 720 * 3 / 100 = 21 pixels.
+            // Each menu row is 3% of the render height, e.g. 1080 * 3 / 100 = 32 pixels.
             _itemHeight = CommonGraphics.Render.Height * 3 / 100;
             AddItem("Create Game", CreateGame);
             // Join Game and invitation handling are only offered outside trial mode, and only if
