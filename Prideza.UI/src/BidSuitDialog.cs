@@ -221,13 +221,13 @@ namespace Prideza.UI
         {
             // Lays the dialog out in a centred 4:3 area so it keeps its shape on wide screens;
             // e.g. at 1920x1080 the area is 1440 wide and starts at x = 240.
-            int roundedWidth = CommonGraphics.Render.Height * 4 / 3;
+            int areaWidth = CommonGraphics.Render.Height * 4 / 3;
 
-            int centerX = CommonGraphics.Render.Width/2 - roundedWidth/2;
+            int areaLeft = CommonGraphics.Render.Width/2 - areaWidth/2;
 
-            _dialogBox.X = centerX + roundedWidth*125/1000;
+            _dialogBox.X = areaLeft + areaWidth*125/1000;
             _dialogBox.Y = CommonGraphics.Render.Height * 5 / 100;
-            _dialogBox.Width = roundedWidth * 75 / 100;
+            _dialogBox.Width = areaWidth * 75 / 100;
             _dialogBox.Height = CommonGraphics.Render.Height * 65 / 100;
 
             Texture2D texture = new Texture2D(Game.GraphicsDevice, 1, 1, false, SurfaceFormat.Color);

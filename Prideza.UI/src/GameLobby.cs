@@ -18,7 +18,7 @@ namespace Prideza.UI
     {
         private SpriteBatch _spriteBatch;
         private Texture2D _divider;
-        private bool _initalized;
+        private bool _initialized;
 
         private Dictionary<byte, CheckBox> _gamerMapping;
         private bool hostLost;
@@ -101,7 +101,7 @@ namespace Prideza.UI
         /// </summary>
         protected void AttachSessionEvents()
         {
-            if (_initalized && SessionManager.Active)
+            if (_initialized && SessionManager.Active)
             {
                 SessionManager.Session.GamerJoined += GamerJoined;
                 SessionManager.Session.GamerLeft += GamerLeft;
@@ -172,16 +172,16 @@ namespace Prideza.UI
             // The privacy of each seat is set relative to the host's seat. For example, with the
             // host in seat 1, seat 2 gets Opponent1, seat 3 gets Partner and seat 0 gets
             // Opponent2.
-            int forwardIndex = SessionManager.Session.Host.Tag == null ? freeSeats[0] : (int)SessionManager.Session.Host.Tag;
-            int reverseIndex = (forwardIndex + 1) % 4;
-            int partnerIndex = (forwardIndex + 2) % 4;
-            int prevIndex = (forwardIndex + 3) % 4;
+            int hostIndex = SessionManager.Session.Host.Tag == null ? freeSeats[0] : (int)SessionManager.Session.Host.Tag;
+            int nextIndex = (hostIndex + 1) % 4;
+            int partnerIndex = (hostIndex + 2) % 4;
+            int prevIndex = (hostIndex + 3) % 4;
 
             SeatPrivacy[] spots = new SeatPrivacy[4];
             // The host's own seat is marked Filled. The local and private-slot pass below fills
             // that seat or a Private one.
-            spots[forwardIndex] = SeatPrivacy.Filled;
-            spots[reverseIndex] = Parameters.Opponent1;
+            spots[hostIndex] = SeatPrivacy.Filled;
+            spots[nextIndex] = Parameters.Opponent1;
             spots[partnerIndex] = Parameters.Partner;
             spots[prevIndex] = Parameters.Opponent2;
 
@@ -561,7 +561,7 @@ namespace Prideza.UI
             
             // Set before AttachSessionEvents so that a session joined earlier gets its events
             // attached now.
-            _initalized = true;
+            _initialized = true;
 
             _spriteBatch = new SpriteBatch(Game.GraphicsDevice);
             // Input is hooked before the session events, so a session joined earlier can be

@@ -56,7 +56,7 @@ namespace Prideza.UI {
         /// This is true from the suit call until the hand is scored. While it is false the
         /// played-trumps pile is cleared, and the cursor lift is off.
         /// </summary>
-        private bool prime = false;       
+        private bool _suitCalled = false;       
 
         private bool _gameOver = false;
         private bool _didWin = false;
@@ -106,29 +106,29 @@ namespace Prideza.UI {
         public override void Initialize() {
             CardBackground.SetState(Game, false);
 
-            int boardHeight = CommonGraphics.Render.Height * 4 / 3;
+            int boardWidth = CommonGraphics.Render.Height * 4 / 3;
             int boardCenter = CommonGraphics.Render.Width / 2;
-            int boardLeft = boardCenter - boardHeight / 2;
+            int boardLeft = boardCenter - boardWidth / 2;
 
             _cardArea.Add(PlayerPosition.Self,
-                new Rectangle(boardLeft + boardHeight * 3 / 10,
+                new Rectangle(boardLeft + boardWidth * 3 / 10,
                     CommonGraphics.Render.Height * 8 / 10,
-                    boardHeight * 4 / 10,
+                    boardWidth * 4 / 10,
                     CommonGraphics.Render.Height * 2 / 10));
             _cardArea.Add(PlayerPosition.Left,
-                new Rectangle(boardLeft + boardHeight * 1 / 10,
+                new Rectangle(boardLeft + boardWidth * 1 / 10,
                     CommonGraphics.Render.Height * 225 / 1000,
-                    boardHeight * 15 / 100,
+                    boardWidth * 15 / 100,
                     CommonGraphics.Render.Height * 55 / 100));
             _cardArea.Add(PlayerPosition.Right,
-                new Rectangle(boardLeft + boardHeight * 75 / 100,
+                new Rectangle(boardLeft + boardWidth * 75 / 100,
                     CommonGraphics.Render.Height * 225 / 1000,
-                    boardHeight * 15 / 100,
+                    boardWidth * 15 / 100,
                     CommonGraphics.Render.Height * 55 / 100));
             _cardArea.Add(PlayerPosition.Across,
-                new Rectangle(boardLeft + boardHeight * 3 / 10,
+                new Rectangle(boardLeft + boardWidth * 3 / 10,
                     0,
-                    boardHeight * 4 / 10,
+                    boardWidth * 4 / 10,
                     CommonGraphics.Render.Height * 2 / 10));
 
             yButton = new Element(CommonGraphics.ControllerSheet, new Rectangle(400, 0, 200, 200));
@@ -201,8 +201,8 @@ namespace Prideza.UI {
 
                 Random rnd = new Random();
 
-                //reset trump pile on primes
-                if(!prime && _trumpsPlayed.Count > 0)
+                //reset the trump pile between hands
+                if(!_suitCalled && _trumpsPlayed.Count > 0)
                     _trumpsPlayed.Clear();
 
                 //remove cards and reset their value
@@ -259,7 +259,7 @@ namespace Prideza.UI {
                 //draw placements for each requested player (pos2cycle)
                 foreach (PlayerPosition pos in updates) {
                     if (_cards.ContainsKey(pos) && _cardArea.ContainsKey(pos)) {
-                        Rectangle boundry = _cardArea[pos];
+                        Rectangle boundary = _cardArea[pos];
 
                         //place cards
                         int COMMON_ANGLE_WIDTH = 1;
@@ -274,33 +274,33 @@ namespace Prideza.UI {
                             case PlayerPosition.Left:
                                 COMMON_ANGLE_WIDTH = 0; //how much the x depends on the position in the zone
                                 COMMON_ANGLE_HEIGHT = 1; //how much the y depends on the position in the zone
-                                span = boundry.Width * 80 / 100;
+                                span = boundary.Width * 80 / 100;
                                 buffer = span * 2 / 3;
-                                offsetX = boundry.Width / 2;
+                                offsetX = boundary.Width / 2;
                                 offsetY = buffer / 2;
-                                commonRadius = boundry.Width * 5; //radius
+                                commonRadius = boundary.Width * 5; //radius
                                 commonRotation = MathHelper.PiOver2; //commonality between rotations
                                 break;
 
                             case PlayerPosition.Right:
                                 COMMON_ANGLE_WIDTH = 0;
                                 COMMON_ANGLE_HEIGHT = 1;
-                                span = boundry.Width * 80 / 100;
+                                span = boundary.Width * 80 / 100;
                                 buffer = span * 2 / 3;
-                                offsetX = boundry.Width / 2;
+                                offsetX = boundary.Width / 2;
                                 offsetY = buffer / 2;
-                                commonRadius = boundry.Width * 5;
+                                commonRadius = boundary.Width * 5;
                                 commonRotation = MathHelper.PiOver2 + MathHelper.Pi;
                                 break;
 
                             case PlayerPosition.Across:
                                 COMMON_ANGLE_WIDTH = 1;
                                 COMMON_ANGLE_HEIGHT = 0;
-                                span = boundry.Height * 80 / 100;
+                                span = boundary.Height * 80 / 100;
                                 buffer = span * 2 / 3;
                                 offsetX = buffer / 2;
-                                offsetY = boundry.Height / 2;
-                                commonRadius = boundry.Height * 5;
+                                offsetY = boundary.Height / 2;
+                                commonRadius = boundary.Height * 5;
                                 commonRotation = MathHelper.Pi;
                                 break;
 
@@ -308,15 +308,15 @@ namespace Prideza.UI {
                             default:
                                 COMMON_ANGLE_WIDTH = 1;
                                 COMMON_ANGLE_HEIGHT = 0;
-                                span = boundry.Height * 80 / 100;
+                                span = boundary.Height * 80 / 100;
                                 buffer = span * 2 / 3;
                                 offsetX = buffer / 2;
-                                offsetY = boundry.Height / 2;
-                                commonRadius = boundry.Height * 5;
+                                offsetY = boundary.Height / 2;
+                                commonRadius = boundary.Height * 5;
                                 break;
                         }
 
-                        int totalWidth = boundry.Width * COMMON_ANGLE_WIDTH + boundry.Height * COMMON_ANGLE_HEIGHT;
+                        int totalWidth = boundary.Width * COMMON_ANGLE_WIDTH + boundary.Height * COMMON_ANGLE_HEIGHT;
 
                         //determine gaps
                         int div = 0;
@@ -351,14 +351,14 @@ namespace Prideza.UI {
 
                             //Determine height displacement of the card
                             int heightDisp = 0;
-                            if (prime && x == cursorPosition && pos == PlayerPosition.Self) {
+                            if (_suitCalled && x == cursorPosition && pos == PlayerPosition.Self) {
                                 heightDisp = CommonGraphics.Render.Height * -5 / 100;
                             }
 
                             //Determine the location of the card
                             Vector2 loc = new Vector2(
-                                boundry.X + offsetX + COMMON_ANGLE_WIDTH * (x * increase + start),
-                                boundry.Y + offsetY + heightDisp + COMMON_ANGLE_HEIGHT * (x * increase + start));
+                                boundary.X + offsetX + COMMON_ANGLE_WIDTH * (x * increase + start),
+                                boundary.Y + offsetY + heightDisp + COMMON_ANGLE_HEIGHT * (x * increase + start));
 
                             //Determine rotation
                             //rotationed on bottom of card
@@ -370,7 +370,7 @@ namespace Prideza.UI {
                                 int ydir = (CommonGraphics.Render.Height / 2) - (int)loc.Y;
                                 ydir /= Math.Abs(ydir);
 
-                                int x1 = boundry.X - (CommonGraphics.Render.Width / 2);
+                                int x1 = boundary.X - (CommonGraphics.Render.Width / 2);
                                 // Finds the height of a circle of radius commonRadius at the left
                                 // edge of the area. The Y shift on the next lines is measured from
                                 // this baseline, so the edge card keeps its row and the middle
@@ -391,7 +391,7 @@ namespace Prideza.UI {
                                 // loc.X sits exactly on the vertical centre line.
                                 xdir /= Math.Abs(xdir);
 
-                                int y1 = boundry.Y - (CommonGraphics.Render.Height / 2);
+                                int y1 = boundary.Y - (CommonGraphics.Render.Height / 2);
                                 int av = (int)Math.Sqrt(commonRadius * commonRadius - y1 * y1);
 
                                 int y2 = (int)loc.Y - (CommonGraphics.Render.Height / 2);
@@ -917,7 +917,7 @@ namespace Prideza.UI {
             Game.Components.Remove(_dialog);
             _dialog = null;
 
-            prime = true;
+            _suitCalled = true;
 
             if (Enabled) {
                 AttachToControl();
@@ -933,7 +933,7 @@ namespace Prideza.UI {
         protected void CardsDealt(CardsDealtEventArgs e) {
             bool trump = (e.CardsDealt.Count(cd => Match.LocalMatch.isTrump(cd, _matchData.Trump)) > 0);
             //check for sitting out
-            if (prime && _cards[e.CardsLocation].Count == e.NewHandSize && !trump)
+            if (_suitCalled && _cards[e.CardsLocation].Count == e.NewHandSize && !trump)
                 return;
 
             // NewHandSize is read when the deal reaches this seat, so a hand that has shrunk since
@@ -947,7 +947,7 @@ namespace Prideza.UI {
                 e.CardsDealt.RemoveRange(0, e.CardsDealt.Count - distribute);
 
             CommonSounds.Play("CardSlide");
-            Rectangle boundry = _cardArea[e.CardsLocation];
+            Rectangle boundary = _cardArea[e.CardsLocation];
 
             int DISP_AXIS_WIDTH = 0;
             int DISP_AXIS_HEIGHT = 0;
@@ -958,21 +958,21 @@ namespace Prideza.UI {
                 case PlayerPosition.Left:
                     DISP_AXIS_HEIGHT = 1;
                     rotation = 1f;
-                    totalWidth = boundry.Width * 80 / 100;
+                    totalWidth = boundary.Width * 80 / 100;
                     buffer = totalWidth * 2 / 3;
                     break;
 
                 case PlayerPosition.Right:
                     DISP_AXIS_HEIGHT = 1;
                     rotation = 3f;
-                    totalWidth = boundry.Width * 80 / 100;
+                    totalWidth = boundary.Width * 80 / 100;
                     buffer = totalWidth * 2 / 3;
                     break;
 
                 case PlayerPosition.Across:
                     DISP_AXIS_WIDTH = 1;
                     rotation = 2f;
-                    totalWidth = boundry.Height * 80 / 100;
+                    totalWidth = boundary.Height * 80 / 100;
                     buffer = totalWidth * 2 / 3;
                     break;
 
@@ -980,7 +980,7 @@ namespace Prideza.UI {
                 default:
                     DISP_AXIS_WIDTH = 1;
                     rotation = 0f;
-                    totalWidth = boundry.Height * 80 / 100;
+                    totalWidth = boundary.Height * 80 / 100;
                     buffer = totalWidth * 2 / 3;
                     break;
             }
@@ -1024,33 +1024,33 @@ namespace Prideza.UI {
         }
 
         protected void CardPlayed(CardPlayedEventArgs e) {
-            PlayingCard stay;
+            PlayingCard playedCard;
             //if it's not from the local player, map placeholder card to the played card
             if (e.Player != PlayerPosition.Self) {
                 // Claims the last face-down placeholder and gives it the real value before it
                 // moves to the table.
-                stay = _cards[e.Player].LastOrDefault(pc => pc.CardValue == 52);
+                playedCard = _cards[e.Player].LastOrDefault(pc => pc.CardValue == 52);
                 
-                if(stay != null)
-                    stay.CardValue = e.CardPlayed;
+                if(playedCard != null)
+                    playedCard.CardValue = e.CardPlayed;
 
             //for players with actual cards, play the card specified
             } else {
-                stay = _cards[e.Player].SingleOrDefault(pc => pc.CardValue == e.CardPlayed);                
+                playedCard = _cards[e.Player].SingleOrDefault(pc => pc.CardValue == e.CardPlayed);                
             }
 
-            if (stay != null) {
+            if (playedCard != null) {
                 CommonSounds.Play("PlayCard");
 
                 while (!_deletionBuffer.ContainsKey(e.Player) || !_additionBuffer.ContainsKey(PlayerPosition.Center)) ;
                 
-                stay.Tint = Color.White;
+                playedCard.Tint = Color.White;
 
-                if (Match.LocalMatch.isTrump(stay.CardValue, _scoreBox.Suit))
-                    stay.ShowValue = true;
+                if (Match.LocalMatch.isTrump(playedCard.CardValue, _scoreBox.Suit))
+                    playedCard.ShowValue = true;
                 
-                _deletionBuffer[e.Player].Add(stay);
-                _additionBuffer[PlayerPosition.Center].Add(stay);
+                _deletionBuffer[e.Player].Add(playedCard);
+                _additionBuffer[PlayerPosition.Center].Add(playedCard);
 
                 //find played card offset compensation
                 float xdir = 1f;
@@ -1067,7 +1067,7 @@ namespace Prideza.UI {
                 //build animation
                 Random r = new Random();
                 float tilt = (float)r.NextDouble() - .5f;
-                Effect pull = new BasicEffect(stay, 300, new Vector2((CommonGraphics.Render.Bounds.Center.X - stay.Location.X) * xdir, (CommonGraphics.Render.Bounds.Center.Y - stay.Location.Y) * ydir), 1.25f, tilt);
+                Effect pull = new BasicEffect(playedCard, 300, new Vector2((CommonGraphics.Render.Bounds.Center.X - playedCard.Location.X) * xdir, (CommonGraphics.Render.Bounds.Center.Y - playedCard.Location.Y) * ydir), 1.25f, tilt);
                 pull.EffectFinished += new EventHandler<EffectFinishedEventArgs>(EffectFinished);
 
                 Manager.AddAnimation(pull);
@@ -1106,9 +1106,9 @@ namespace Prideza.UI {
                     dest = poses[dir];
                 }
 
-                Rectangle boundry = _cardArea[dest];
+                Rectangle boundary = _cardArea[dest];
 
-                Vector2 disp = new Vector2(boundry.Center.X - pc.Location.X, _cardArea[dest].Center.Y - pc.Location.Y);
+                Vector2 disp = new Vector2(boundary.Center.X - pc.Location.X, _cardArea[dest].Center.Y - pc.Location.Y);
 
                 float cardRotation = pc.Rotation % (MathHelper.TwoPi);
 
@@ -1141,12 +1141,12 @@ namespace Prideza.UI {
             _scoreBox.LocalTeamTotal = e.YourTeamPoints;
             _scoreBox.OtherTeamTotal = e.OtherTeamPoints;
 
-            prime = false;
+            _suitCalled = false;
             foreach (PlayerPosition pp in _cards.Keys) {
                 //while the key doesn't exist
                 while (!_deletionBuffer.ContainsKey(pp));
                 // Every card in every hand is queued for deletion so the next deal starts empty.
-                // prime is cleared first, so the trump pile resets on the next update.
+                // _suitCalled is cleared first, so the trump pile resets on the next update.
                 _deletionBuffer[pp].AddRange(_cards[pp]);
             }
 

@@ -159,18 +159,18 @@ namespace Prideza.UI
         {
             // Boxes are laid out in proportion to the render target height, in a band 4/3 of that
             // height wide and centred horizontally.
-            int boxheight = CommonGraphics.Render.Height * 4 / 3;
+            int bandWidth = CommonGraphics.Render.Height * 4 / 3;
             int center = CommonGraphics.Render.Width / 2;
-            int left = center - boxheight / 2;
+            int left = center - bandWidth / 2;
 
-            _leftBox.X = left + boxheight * 10 / 100;
+            _leftBox.X = left + bandWidth * 10 / 100;
             _leftBox.Y = CommonGraphics.Render.Height * 81 / 100;
-            _leftBox.Width = boxheight * 20 / 100;
+            _leftBox.Width = bandWidth * 20 / 100;
             _leftBox.Height = CommonGraphics.Render.Height * 20 / 100;
 
-            _rightBox.X = left + boxheight * 74 / 100;
+            _rightBox.X = left + bandWidth * 74 / 100;
             _rightBox.Y = CommonGraphics.Render.Height * 81 / 100;
-            _rightBox.Width = boxheight * 20 / 100;
+            _rightBox.Width = bandWidth * 20 / 100;
             _rightBox.Height = CommonGraphics.Render.Height * 20 / 100;
 
             // Draws after components with a lower DrawOrder, so the panel sits over the table.
